@@ -1,0 +1,12 @@
+using ManageMySoftwareAPI.CrossProcessCommunication;
+using PELVOVANCareToolkit.WcfHelper;
+
+namespace ManageMySoftwareBL.Wcf
+{
+    /// <summary>
+    /// ManageMySoftware WCF host
+    /// </summary>
+    public class SoftwareManagerHost : AbstractWcfHost<SoftwareManager, ISoftwareServiceContract>
+    {
+    }
+}
