@@ -23,8 +23,8 @@ namespace ManageMySoftwareBL
     {
         #region "folder path"
         private Utilities _utilities = new Utilities();
-        private const string UpdateLogFilePath = @"C:\ProgramData\Sony Corporation\VAIO Care\" + @"SMDFStatusLog.xml";
-        private const string UpdateSMDFPATH = @"C:\ProgramData\Sony Corporation\VAIO Care\SMDF\";
+        private readonly string UpdateLogFilePath = Path.Combine(VCPathManager.VCProgramDataPath, "SMDFStatusLog.xml");
+        private readonly string UpdateSMDFPATH = Path.Combine(VCPathManager.VCProgramDataPath, "SMDF") + Path.DirectorySeparatorChar;
         #endregion
         private System.Collections.Generic.List<string> _strLocalizedData = new System.Collections.Generic.List<string>();
         private System.Collections.Generic.List<VAIOCare.Utilities.VCUtilities.SoftwareCategory> _softwareCategoryList = new System.Collections.Generic.List<VAIOCare.Utilities.VCUtilities.SoftwareCategory>();
@@ -159,10 +159,10 @@ namespace ManageMySoftwareBL
                         _utilities.DeleteDatabaseTaskscheduler();
                         string databasepath = string.Empty;
                         if (Environment.Is64BitOperatingSystem)
-                            databasepath = @"DataBaseSetup64\DatabaseSetup.exe";
+                            databasepath = Path.Combine("DataBaseSetup64", "DatabaseSetup.exe");
                         else
                         {
-                            databasepath = @"DataBaseSetup32\DatabaseSetup.exe";
+                            databasepath = Path.Combine("DataBaseSetup32", "DatabaseSetup.exe");
                         }
                         string fulldatabasefilepath = VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramFilesPath + databasepath;
                         // for security issue, check digital signature

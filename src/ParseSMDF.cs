@@ -5,7 +5,7 @@ using VAIOCare.Utilities.KeyUtilities;
 using System.IO;
 using VAIOCare.Utilities.VCUtilities;
 using VAIOCareToolkit.HighPrivilegeCommonFunc;
-using VAIOCareToolkit.App.AppCore;
+using static VAIOCareToolkit.App.AppCore;
 
 namespace ManageMySoftwareBL
 {

@@ -76,8 +76,8 @@ namespace ManageMySoftwareBL
 
 		// original file learn
 		private const string LEARNFOLDER = @"C:\ProgramData\Sony Corporation\VAIO Care Learn\";
-		private const string UpdateSMDFPATH = @"C:\ProgramData\Sony Corporation\VAIO Care\SMDF\";
-		private const string UpdateLogFilePath = @"C:\ProgramData\Sony Corporation\VAIO Care\SMDFStatusLog.xml";
+		private readonly string UpdateSMDFPATH = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "SMDF") + Path.DirectorySeparatorChar;
+		private readonly string UpdateLogFilePath = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "SMDFStatusLog.xml");
 		// Learn file
 		private const string LEARNXML = @"\Learn.xml";
 		private const string BACKGROUNDSCREENSHOT = @"\BackgroundScreenshot.png";
@@ -178,12 +178,12 @@ namespace ManageMySoftwareBL
         /// <summary>
         /// Provide Location of VAIO Care Icon.
         /// </summary>
-        private string _defaultIconFile = VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + @"Icon\Default_ico.png";
+        private string _defaultIconFile = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "Icon", "Default_ico.png");
         
         /// <summary>
         /// Provide Location of VAIO Care Learn.
         /// </summary>
-        private string _defaultVAIOCareLearnPath = VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath.Replace(@"\VAIO Care\", @"\VAIO Care Learn\");
+        private string _defaultVAIOCareLearnPath = VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath.Replace(Path.DirectorySeparatorChar + "VAIO Care" + Path.DirectorySeparatorChar, Path.DirectorySeparatorChar + "VAIO Care Learn" + Path.DirectorySeparatorChar);
         
         /// <summary>
         /// Provide InstallCallback
@@ -205,7 +205,7 @@ namespace ManageMySoftwareBL
         /// </summary>
         private string _strCopyPath = string.Empty;
         
-        private string DESTFOLDER = @"C:\ProgramData\Sony Corporation\VAIO Care\Icon\";
+        private string DESTFOLDER = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "Icon") + Path.DirectorySeparatorChar;
 
         /// <summary>
         /// Provide registry path.
@@ -389,7 +389,7 @@ namespace ManageMySoftwareBL
                 //Add adminprivilege check
                 if (!LaunchVCAdmin())
                 {
-                    (_onUninstallComplete)(false);
+                    _onUninstallComplete(false);
                     return;
                 }
 
@@ -452,7 +452,7 @@ namespace ManageMySoftwareBL
                 if (!LaunchVCAdmin())
                 {
                     _logger.Log("InstallSoftwareItem LaunchVCAdmin failed", Category.Info, Priority.Medium);
-                    (_onInstallComplete)(false);
+                    _onInstallComplete(false);
                     return;
                 }
 
@@ -510,7 +510,7 @@ namespace ManageMySoftwareBL
                     if (!LaunchVCAdmin())
                     {
                         _logger.Log("RestoreSoftwareItem LaunchVCAdmin failed", Category.Info, Priority.Medium);
-                        (_onRestoreComplete)(false);
+                        _onRestoreComplete(false);
                         return;
                     }
 
@@ -546,7 +546,7 @@ namespace ManageMySoftwareBL
                         _logger.Log("RestoreSoftwareItem strInstaller is empty", Category.Info, Priority.Medium);
                         // warning dialog here
                         EndProgressBar();
-                        (_onRestoreComplete)(false);
+                        _onRestoreComplete(false);
                     }
                 }
                 else if (softwareItem.PartType == "Module" && softwareItem.ModuleType == "Driver Module")
@@ -558,7 +558,7 @@ namespace ManageMySoftwareBL
                     if (!LaunchVCAdmin())
                     {
                         _logger.Log("RestoreSoftwareItem start vcadmin failed", Category.Info, Priority.Medium);
-                        (_onRestoreComplete)(false);
+                        _onRestoreComplete(false);
                         return;
                     }
 
@@ -581,7 +581,7 @@ namespace ManageMySoftwareBL
                 }
                 else
                 {
-                    (_onRestoreComplete)(false);
+                    _onRestoreComplete(false);
                     _logger.Log("Restore else", Category.Info, Priority.Medium);
                 }
             }
@@ -3058,10 +3058,10 @@ namespace ManageMySoftwareBL
             //--- Background.png
             try
             {
-                if (File.Exists(Environment.ExpandEnvironmentVariables(@"%ProgramData%\Sony Corporation\VAIO Care Learn\LearnInstallerLog.xml")))
+                if (File.Exists(Path.Combine(_defaultVAIOCareLearnPath, "LearnInstallerLog.xml")))
                 {
                     XMLWrapper xmlWrapper = new XMLWrapper();
-                    if (xmlWrapper.LoadXmlFile(Environment.ExpandEnvironmentVariables(@"%ProgramData%\Sony Corporation\VAIO Care Learn\LearnInstallerLog.xml")))
+                    if (xmlWrapper.LoadXmlFile(Path.Combine(_defaultVAIOCareLearnPath, "LearnInstallerLog.xml")))
                     {
                         // reading outter item
                         XMLWrapper childWrapper = xmlWrapper.FindChild("ChangeItem");
@@ -3396,7 +3396,7 @@ namespace ManageMySoftwareBL
                 strFolderEXE = GetEXEFolderPath(item.PathToApplication);
 
                 //parse the full path to get the exe name as "mttbattmng"
-                int iSplitIndex = strFolderEXE.LastIndexOf('\\');
+                int iSplitIndex = strFolderEXE.LastIndexOf(Path.DirectorySeparatorChar);
                 string strExeName = strFolderEXE.Substring(iSplitIndex + 1);
                 StringBuilder exeToIco = new StringBuilder(strExeName);
                 exeToIco.Replace(EXE, ICO);
@@ -3407,7 +3407,7 @@ namespace ManageMySoftwareBL
                 {
 
                     //get the folder path
-                    int iFolderSplit = strFolderEXE.LastIndexOf('\\');
+                    int iFolderSplit = strFolderEXE.LastIndexOf(Path.DirectorySeparatorChar);
                     string strFolder = strFolderEXE.Substring(0, iFolderSplit + 1);
 
                     bool bFindIcon = false;

@@ -7,7 +7,7 @@ using System.Threading;
 using Microsoft.Win32;
 using VAIOCare.Utilities.KeyUtilities;
 using VAIOCare.Utilities.VCUtilities;
-using VAIOCareToolkit.App.AppCore;
+using VAIOCareToolkit.App;
 using VAIOCareToolkit.Localization;
 using VAIOCareToolkit.ProgressBar;
 using VAIOCare.Utilities;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-using PELVOVANCare.Utilities.VCUtilities.KnownPath;
+using VAIOCareToolkit.KnownPath;
 
 namespace WMIC
 {

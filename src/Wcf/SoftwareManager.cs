@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using ManageMySoftwareAPI;
-using ManageMySoftwareAPI.ManageMySoftwareUtilities;
 using VAIOREAD;
 using ManageMySoftwareAPI.CrossProcessCommunication;
 using System.Timers;
@@ -20,20 +19,19 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using PELVOVANCare.Utilities.VCUtilities;
-using PELVOVANCareToolkit.APIs;
-using PELVOVANCareToolkit.App;
-using PELVOVANCareToolkit.KnownPath;
-using PELVOVANCareToolkit.Localization;
-using PELVOVANCareToolkit.Logger;
-using PELVOVANCareToolkit.StateManager;
-using PELVOVANCareToolkit.SystemState;
-using PELVOVANCareToolkit.HighPrivilegeCommonFunc;
+using VAIOCare.Utilities.VCUtilities;
+using VAIOCareToolkit.APIs;
+using VAIOCareToolkit.App;
+using VAIOCareToolkit.KnownPath;
+using VAIOCareToolkit.Localization;
+using VAIOCareToolkit.Logger;
+using VAIOCareToolkit.StateManager;
+using VAIOCareToolkit.SystemState;
+using VAIOCareToolkit.HighPrivilegeCommonFunc;
 using WMIC;
-using PELVOVANCareToolkit;
-using PELVOVANCareToolkit.PubSub;
+using VAIOCareToolkit;
+using VAIOCareToolkit.PubSub;
 
 namespace ManageMySoftwareBL.Wcf
 {
@@ -164,7 +162,7 @@ namespace ManageMySoftwareBL.Wcf
                             guid = Guid.NewGuid();
                             KnownPathManager pathManager = AppCore.ApplicationService.GetInstanceOf<KnownPathManager>();
                             string temfoldpath = pathManager.GetKnownPath(KnownPathManager.PathEnum.Temp);
-                            tempFolderPath = temfoldpath + "\\" + guid;
+                            tempFolderPath = Path.Combine(temfoldpath, guid.ToString());
                             bExistTemFile = true;
                             _logger.Log("LaunchProgram CopyFilesToTemp " + tempFolderPath, Category.Info, Priority.High);
 
@@ -247,7 +245,7 @@ namespace ManageMySoftwareBL.Wcf
                 }
 
                 UpdateAfterUninstall(softwareItem);
-                if (VCCommonFunc.Instance.IsProcessRunning("PELVOVANShell"))
+                if (VCCommonFunc.Instance.IsProcessRunning("VAIOShell"))
                 {
                     _logger.Log("UninstallSoftwareItem result with PELVOVANShell on " + bSuccess.ToString(), Category.Info, Priority.Medium);
                     _iSoftwareManagerCompleteContract.NotifyCompletedStatus(bSuccess);
@@ -295,7 +293,7 @@ namespace ManageMySoftwareBL.Wcf
                 _utilites = new Utilities(_highCommonFunc);
                 _utilites.DeleteTaskscheduler();
 
-                if (VCCommonFunc.Instance.IsProcessRunning("PELVOVANShell"))
+                if (VCCommonFunc.Instance.IsProcessRunning("VAIOShell"))
                 {
                     _logger.Log("UninstallSoftwareItem uninstall 8888" + bSuccess.ToString(), Category.Info, Priority.Medium);
                     _iSoftwareManagerCompleteContract.NotifyCompletedStatus(bSuccess);
@@ -424,7 +422,7 @@ namespace ManageMySoftwareBL.Wcf
                     appsDriversRecovery = new AppsDriversRecovery("ManageMySoftware");
                     if (appsDriversRecovery == null)
                     {
-                        if (VCCommonFunc.Instance.IsProcessRunning("PELVOVANShell") && string.IsNullOrEmpty(_strConinueInstall))
+                        if (VCCommonFunc.Instance.IsProcessRunning("VAIOShell") && string.IsNullOrEmpty(_strConinueInstall))
                         {
                             _iSoftwareManagerCompleteContract.NotifyCompletedStatus(false);
                         }
@@ -843,7 +841,7 @@ namespace ManageMySoftwareBL.Wcf
                     }
                 }
 
-                if (VCCommonFunc.Instance.IsProcessRunning("PELVOVANShell") && string.IsNullOrEmpty(_strConinueInstall))
+                if (VCCommonFunc.Instance.IsProcessRunning("VAIOShell") && string.IsNullOrEmpty(_strConinueInstall))
                 {
                     _logger.Log("OnInstallFinished install succeed", Category.Info, Priority.Medium);
                     //send the results back
@@ -915,7 +913,7 @@ namespace ManageMySoftwareBL.Wcf
             uint processThreadId = 0;
             uint currentThreadId = 0;
 
-            Process[] shellProcesses = Process.GetProcessesByName("PELVOVANShell");
+            Process[] shellProcesses = Process.GetProcessesByName("VAIOShell");
             IntPtr shellWindowHandle = shellProcesses.Length > 0 ? shellProcesses[0].MainWindowHandle : IntPtr.Zero;
             processThreadId = GetWindowThreadProcessId(shellWindowHandle, ref processThreadId);
             currentThreadId = GetWindowThreadProcessId(hideForm.Handle, ref currentThreadId);
@@ -1068,11 +1066,11 @@ namespace ManageMySoftwareBL.Wcf
 
             if (_restartShutDownOperation == RestartShutDown.Restart)
             {
-                PELVOVANCare.Utilities.KeyUtilities.SystemInformationWrapper.RestartSystem();
+                VAIOCare.Utilities.KeyUtilities.SystemInformationWrapper.RestartSystem();
             }
             else if (_restartShutDownOperation == RestartShutDown.Shutdown)
             {
-                PELVOVANCare.Utilities.KeyUtilities.SystemInformationWrapper.ShutdownSystem();
+                VAIOCare.Utilities.KeyUtilities.SystemInformationWrapper.ShutdownSystem();
             }
 
         }
@@ -1268,7 +1266,7 @@ namespace ManageMySoftwareBL.Wcf
                 {
                     for (int i = 0; i < deskAllFiles.Length; i++)
                     {
-                        File.Copy(strOriginalDirectory + "\\" + Path.GetFileName(deskAllFiles[i]), strDestDirectory + "\\" + Path.GetFileName(deskAllFiles[i]), true);
+                        File.Copy(Path.Combine(strOriginalDirectory, Path.GetFileName(deskAllFiles[i])), Path.Combine(strDestDirectory, Path.GetFileName(deskAllFiles[i])), true);
                         _logger.Log(deskAllFiles[i].ToString(), Category.Info, Priority.High);
                     }
                 }
@@ -1280,8 +1278,8 @@ namespace ManageMySoftwareBL.Wcf
                     _logger.Log("LaunchProgram CopyFilesToTemp55", Category.Info, Priority.High);
                     for (int i = 0; i < deskAllDir.Length; i++)
                     {
-                        Directory.CreateDirectory(strDestDirectory + "\\" + Path.GetFileName(deskAllDir[i]));
-                        CopyFilesToTemp(strOriginalDirectory + "\\" + Path.GetFileName(deskAllDir[i]), strDestDirectory + "\\" + Path.GetFileName(deskAllDir[i]));
+                        Directory.CreateDirectory(Path.Combine(strDestDirectory, Path.GetFileName(deskAllDir[i])));
+                        CopyFilesToTemp(Path.Combine(strOriginalDirectory, Path.GetFileName(deskAllDir[i])), Path.Combine(strDestDirectory, Path.GetFileName(deskAllDir[i])));
                     }
                 }
                 else

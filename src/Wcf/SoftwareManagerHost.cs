@@ -1,5 +1,5 @@
 using ManageMySoftwareAPI.CrossProcessCommunication;
-using PELVOVANCareToolkit.WcfHelper;
+using VAIOCareToolkit.WcfHelper;
 
 namespace ManageMySoftwareBL.Wcf
 {

@@ -2,7 +2,7 @@ using System;
 using ManageMySoftwareAPI;
 using ManageMySoftwareAPI.CrossProcessCommunication;
 using System.ServiceModel;
-using PELVOVANCareToolkit.WcfHelper;
+using VAIOCareToolkit.WcfHelper;
 using System.Threading;
 
 namespace ManageMySoftwareBL.Wcf
