@@ -292,7 +292,7 @@ namespace ManageMySoftwareBL
                                         strVerificationPath = string.IsNullOrEmpty(strVerificationPathx64) ? strVerificationPathx86 : strVerificationPathx64;
                                     }
 
-                                    if (!isSucess)
+                                    if (!isSucess && string.IsNullOrEmpty(strVerificationPath))
                                     {
                                         strVerificationPath = "noupdatevalue";
                                     }

@@ -687,7 +687,7 @@ namespace ManageMySoftwareBL
                 };
 
 
-                if (string.Equals(softtemp.Type.ToLowerInvariant(), "ato-nose"))
+                if (string.Equals(softtemp.Type, SoftwareType.ato_nose.ToString()))
                 {
                     softItem.Type = SoftwareType.ato_nose;
 

@@ -196,28 +196,41 @@ namespace VAIOCareToolkit.ProgressBar
     }
 
     /// <summary>
-    /// The host's progress bar: shown and hidden as lines on standard output.
+    /// The host's progress bar: its title when it is shown, and its closing, as lines on standard output.
     /// </summary>
     [Export(typeof(IProgressData))]
     public class ProgressData : IProgressData
     {
         private bool _isVisible;
+        private string _title;
 
         public bool IsIndeterminateProgress { get; set; }
         public int Progress { get; set; }
         public string ToolBranding { get; set; }
         public bool EnableCancelButton { get; set; }
-        public string Title { get; set; }
         public string Description { get; set; }
+
+        public string Title
+        {
+            get { return _title; }
+            set
+            {
+                _title = value;
+                if (_isVisible)
+                {
+                    Console.WriteLine("progress: " + value);
+                }
+            }
+        }
 
         public bool IsVisible
         {
             get { return _isVisible; }
             set
             {
-                if (value != _isVisible)
+                if (_isVisible && !value)
                 {
-                    Console.WriteLine(value ? "progress: " + Title + " " + Description : "progress: closed");
+                    Console.WriteLine("progress: closed");
                 }
                 _isVisible = value;
             }

@@ -122,21 +122,25 @@ namespace VAIOCare.Utilities.VCUtilities
             return Use(new SoftwareInformation[0], c =>
             {
                 List<SoftwareInformation> items = Query(c, sql, ToSoftware);
+                ILookup<string, SoftwareCategory> categories =
+                    Query(c, "SELECT * FROM " + CategoryTable + " ORDER BY rowid", ToCategory).ToLookup(k => k.SMID);
+                HashSet<string> learnt = new HashSet<string>(Query(c, "SELECT DISTINCT SMID FROM " + LearnTable, r => Text(r[0])));
+                ILookup<string, SoftwareNameSummary> names = withNames
+                    ? Query(c, "SELECT * FROM " + NameTable + " ORDER BY rowid", ToName).ToLookup(n => n.ReleaseId)
+                    : null;
                 foreach (SoftwareInformation item in items)
                 {
-                    SoftwareCategory[] categories = Query(c,
-                        "SELECT * FROM " + CategoryTable + " WHERE SMID = @p0 ORDER BY rowid", ToCategory, item.SMID).ToArray();
-                    item.SubCategoryArray = categories;
-                    item.MainCategory = categories.FirstOrDefault(k => k.CategoryID == k.MainCategoryID) ?? categories.FirstOrDefault();
-                    item.CategoryInfo = categories.Length > 0
-                        ? categories
+                    SoftwareCategory[] own = categories[item.SMID].ToArray();
+                    item.SubCategoryArray = own;
+                    item.MainCategory = own.FirstOrDefault(k => k.CategoryID == k.MainCategoryID) ?? own.FirstOrDefault();
+                    item.CategoryInfo = own.Length > 0
+                        ? own
                         : new[] { new SoftwareCategory { SMID = item.SMID, CategoryName = "Unknown" } };
-                    item.HasLearn = Query(c, "SELECT COUNT(*) FROM " + LearnTable + " WHERE SMID = @p0",
-                                          r => r.GetInt64(0), item.SMID)[0] > 0;
+                    item.HasLearn = learnt.Contains(item.SMID);
                     if (withNames)
                     {
-                        SoftwareNameSummary name = PickName(c, item.ReleaseID, culture, cultureForSMDF)
-                                                   ?? PickName(c, item.OriginalReleaseID, culture, cultureForSMDF);
+                        SoftwareNameSummary name = PickName(names[item.ReleaseID], culture, cultureForSMDF)
+                                                   ?? PickName(names[item.OriginalReleaseID], culture, cultureForSMDF);
                         if (name != null)
                         {
                             item.Name = name.Name;
@@ -331,6 +335,8 @@ namespace VAIOCare.Utilities.VCUtilities
                     using (SqliteConnection connection = new SqliteConnection(cs))
                     {
                         connection.Open();
+                        // Let SQLite itself wait for other processes' locks (also while reading the schema).
+                        Exec(connection, "PRAGMA busy_timeout = 30000");
                         return body(connection);
                     }
                 }
@@ -394,10 +400,10 @@ namespace VAIOCare.Utilities.VCUtilities
                                                              ToName, values).FirstOrDefault() ?? new SoftwareNameSummary());
         }
 
-        /// <summary>The localized row of the release in the best language: cultureForSMDF, culture, en_US, any; null when none.</summary>
-        private static SoftwareNameSummary PickName(SqliteConnection c, string releaseId, string culture, string cultureForSMDF)
+        /// <summary>The localized row in the best language: cultureForSMDF, culture, en_US, any; null when none.</summary>
+        private static SoftwareNameSummary PickName(IEnumerable<SoftwareNameSummary> rows, string culture, string cultureForSMDF)
         {
-            List<SoftwareNameSummary> names = Query(c, "SELECT * FROM " + NameTable + " WHERE ReleaseId = @p0 ORDER BY rowid", ToName, releaseId);
+            List<SoftwareNameSummary> names = rows.ToList();
             foreach (string language in new[] { cultureForSMDF, culture, "en_US" })
             {
                 SoftwareNameSummary match = names.FirstOrDefault(n => string.Equals(n.Language, language, StringComparison.OrdinalIgnoreCase));
