@@ -17,7 +17,7 @@ namespace ManageMySoftwareBL.Tests
     /// The module started in the host stand-in, as the example host starts it, on settings that
     /// point at a new temporary folder: data (VCPROGRAMDATA), system root (VCSYSTEMROOT) and
     /// recovery media (VCRECOVERYMEDIA). What the host prints (notices, progress) is captured.
-    /// Registry keys the test names in Registry are removed again on Dispose.
+    /// The program's registry keys, and those the test sets, are removed before and after.
     /// </summary>
     public sealed class TestHost : IDisposable
     {
@@ -31,6 +31,7 @@ namespace ManageMySoftwareBL.Tests
 
         public TestHost(VCHostProcess process = VCHostProcess.SoftwareInstller, bool database = true, params string[] commandLine)
         {
+            DeleteRegistryKeys();
             Directory.CreateDirectory(Path.Combine(Data, "SMDF"));
             Directory.CreateDirectory(Path.Combine(Data, "Icon"));
             Environment.SetEnvironmentVariable("VCPROGRAMDATA", Data);
@@ -90,14 +91,19 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        public void Dispose()
+        private void DeleteRegistryKeys()
         {
-            AppCore.WcfHosts.CloseAll();
-            Console.SetOut(_console);
             foreach (string key in RegistryKeys)
             {
                 Registry.LocalMachine.DeleteSubKeyTree(key, false);
             }
+        }
+
+        public void Dispose()
+        {
+            AppCore.WcfHosts.CloseAll();
+            Console.SetOut(_console);
+            DeleteRegistryKeys();
             try
             {
                 Directory.Delete(Root, true);

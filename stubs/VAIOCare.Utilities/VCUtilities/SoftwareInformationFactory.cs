@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,6 +30,13 @@ namespace VAIOCare.Utilities.VCUtilities
             "PathToApplication", "VerificationPath", "GUIDx86", "GUIDx64", "Uninstallable", "Reboot",
             "Recoverable", "HasUpdate", "HideForManageList", "UpdateFlag", "READFlag"
         };
+
+        private static readonly PropertyInfo[] Properties = Columns.Select(col => typeof(SoftwareInformation).GetProperty(col)).ToArray();
+
+        /// <summary>The start of every query of the release table: its stored columns, in the order of Columns.</summary>
+        private static readonly string SelectSoftware = "SELECT " + string.Join(", ", Columns) + " FROM " + ReleaseTable;
+        private const string SelectCategory = "SELECT SMID, CategoryID, MainCategoryID, CategoryName FROM " + CategoryTable;
+        private const string SelectName = "SELECT SMID, ReleaseId, Language, Name, Summary FROM " + NameTable;
 
         /// <summary>One process-wide gate: threads take turns; other processes wait through the busy timeout.</summary>
         private static readonly object Gate = new object();
@@ -108,7 +116,7 @@ namespace VAIOCare.Utilities.VCUtilities
 
         /// <summary>
         /// The releases (all, or only those shown in the list: UpdateFlag=1 and HideForManageList=0) with their
-        /// categories and learn flag; when a culture is given, also their localized Name and Summary.
+        /// categories and learn flag, and their localized Name and Summary (language: cultureForSMDF, culture, en_US, any).
         /// </summary>
         public SoftwareInformation[] GetSoftwareList(bool includeAll, string culture, string cultureForSMDF, string region)
         {
@@ -117,16 +125,16 @@ namespace VAIOCare.Utilities.VCUtilities
 
         private SoftwareInformation[] LoadList(bool includeAll, bool withNames, string culture, string cultureForSMDF)
         {
-            string sql = "SELECT * FROM " + ReleaseTable
+            string sql = SelectSoftware
                 + (includeAll ? "" : " WHERE UpdateFlag = 1 AND HideForManageList = 0") + " ORDER BY rowid";
             return Use(new SoftwareInformation[0], c =>
             {
                 List<SoftwareInformation> items = Query(c, sql, ToSoftware);
                 ILookup<string, SoftwareCategory> categories =
-                    Query(c, "SELECT * FROM " + CategoryTable + " ORDER BY rowid", ToCategory).ToLookup(k => k.SMID);
+                    Query(c, SelectCategory + " ORDER BY rowid", ToCategory).ToLookup(k => k.SMID);
                 HashSet<string> learnt = new HashSet<string>(Query(c, "SELECT DISTINCT SMID FROM " + LearnTable, r => Text(r[0])));
                 ILookup<string, SoftwareNameSummary> names = withNames
-                    ? Query(c, "SELECT * FROM " + NameTable + " ORDER BY rowid", ToName).ToLookup(n => n.ReleaseId)
+                    ? Query(c, SelectName + " ORDER BY rowid", ToName).ToLookup(n => n.ReleaseId)
                     : null;
                 foreach (SoftwareInformation item in items)
                 {
@@ -262,7 +270,7 @@ namespace VAIOCare.Utilities.VCUtilities
         public SoftwareCategory GetSoftwareCategory(string smid)
         {
             return Use(new SoftwareCategory(), c => Query(c,
-                "SELECT * FROM " + CategoryTable + " WHERE SMID = @p0 ORDER BY rowid LIMIT 1", ToCategory, smid)
+                SelectCategory + " WHERE SMID = @p0 ORDER BY rowid LIMIT 1", ToCategory, smid)
                 .FirstOrDefault() ?? new SoftwareCategory());
         }
 
@@ -390,13 +398,13 @@ namespace VAIOCare.Utilities.VCUtilities
 
         private SoftwareInformation FirstSoftware(string where, params object[] values)
         {
-            return Use(new SoftwareInformation(), c => Query(c, "SELECT * FROM " + ReleaseTable + " " + where + " LIMIT 1",
+            return Use(new SoftwareInformation(), c => Query(c, SelectSoftware + " " + where + " LIMIT 1",
                                                              ToSoftware, values).FirstOrDefault() ?? new SoftwareInformation());
         }
 
         private SoftwareNameSummary FirstName(string where, params object[] values)
         {
-            return Use(new SoftwareNameSummary(), c => Query(c, "SELECT * FROM " + NameTable + " " + where + " ORDER BY rowid LIMIT 1",
+            return Use(new SoftwareNameSummary(), c => Query(c, SelectName + " " + where + " ORDER BY rowid LIMIT 1",
                                                              ToName, values).FirstOrDefault() ?? new SoftwareNameSummary());
         }
 
@@ -429,38 +437,34 @@ namespace VAIOCare.Utilities.VCUtilities
             return Use(false, c => Exec(c, sql, values) > 0);
         }
 
-        private static PropertyInfo Property(string column)
-        {
-            return typeof(SoftwareInformation).GetProperty(column, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-        }
-
         /// <summary>The stored value of an item's property: strings as they are (null as ""), bools as 0/1.</summary>
         private static object Value(SoftwareInformation item, string column)
         {
-            object value = Property(column).GetValue(item, null);
+            object value = Properties[Array.IndexOf(Columns, column)].GetValue(item, null);
             return value is bool ? (object)((bool)value ? 1L : 0L) : (value ?? "");
         }
 
+        /// <summary>An item from a row of SelectSoftware.</summary>
         private static SoftwareInformation ToSoftware(IDataRecord record)
         {
             SoftwareInformation item = new SoftwareInformation();
-            foreach (string column in Columns)
+            for (int i = 0; i < Properties.Length; i++)
             {
-                PropertyInfo property = Property(column);
-                object value = record[column];
-                property.SetValue(item, property.PropertyType == typeof(bool) ? (object)Flag(value) : Text(value), null);
+                object value = record.GetValue(i);
+                Properties[i].SetValue(item, Properties[i].PropertyType == typeof(bool) ? (object)Flag(value) : Text(value), null);
             }
             return item;
         }
 
+        /// <summary>A category from a row of SelectCategory; an empty name is shown as the category ID.</summary>
         private static SoftwareCategory ToCategory(IDataRecord r)
         {
             SoftwareCategory category = new SoftwareCategory
             {
-                SMID = Text(r["SMID"]),
-                CategoryID = Text(r["CategoryID"]),
-                MainCategoryID = Text(r["MainCategoryID"]),
-                CategoryName = Text(r["CategoryName"])
+                SMID = Text(r[0]),
+                CategoryID = Text(r[1]),
+                MainCategoryID = Text(r[2]),
+                CategoryName = Text(r[3])
             };
             if (category.CategoryName.Length == 0)
             {
@@ -469,21 +473,22 @@ namespace VAIOCare.Utilities.VCUtilities
             return category;
         }
 
+        /// <summary>A localized name from a row of SelectName.</summary>
         private static SoftwareNameSummary ToName(IDataRecord r)
         {
             return new SoftwareNameSummary
             {
-                SMID = Text(r["SMID"]),
-                ReleaseId = Text(r["ReleaseId"]),
-                Language = Text(r["Language"]),
-                Name = Text(r["Name"]),
-                Summary = Text(r["Summary"])
+                SMID = Text(r[0]),
+                ReleaseId = Text(r[1]),
+                Language = Text(r[2]),
+                Name = Text(r[3]),
+                Summary = Text(r[4])
             };
         }
 
         private static string Text(object value)
         {
-            return value == null || value is DBNull ? "" : Convert.ToString(value);
+            return value == null || value is DBNull ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         private static bool Flag(object value)
