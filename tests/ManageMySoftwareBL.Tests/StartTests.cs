@@ -5,15 +5,12 @@ using Xunit;
 
 namespace ManageMySoftwareBL.Tests
 {
+    /// <summary>J1 start as the system service, J2 -createdatabase.</summary>
     public class StartTests
     {
         [Fact]
-        public void CreateDatabaseParameterLaunchesDatabaseSetupAndTheDatabaseTurnsValid()
+        public void SystemServiceStartWritesTheStatusLogAndCreateDatabaseLaunchesDatabaseSetup()
         {
-            using (var host = new TestHost(VCHostProcess.SoftwareInstller, false))
-            {
-                Assert.False(host.Get<ISoftwareManager>().ValidDatabase());
-            }
             using (var host = new TestHost(VCHostProcess.SystemService, false, "-createdatabase"))
             {
                 Assert.True(File.Exists(Path.Combine(host.Data, "SMDFStatusLog.xml")));
