@@ -38,7 +38,6 @@ namespace VAIOREAD
             ClientName = name;
             Applications = new List<ModuleView>();
             Drivers = new List<ModuleView>();
-            Utility.Register(this);
         }
 
         private static string RecoveryMediaPath
@@ -93,7 +92,7 @@ namespace VAIOREAD
             if (selected.Count == 0)
             {
                 Utility.Log(LoggingLevel.ErrorsPlus, "Install: nothing selected");
-                RaiseFinished(null, InstallStatus.Install_Finished, -1);
+                RaiseFinished(InstallStatus.Install_Finished);
                 return;
             }
             ShutdownBlockEvent?.Invoke(this, true);
@@ -110,7 +109,7 @@ namespace VAIOREAD
 
         private void InstallModule(ModuleView module)
         {
-            InstallStatusEvent?.Invoke(this, new InstallStatusEventArgs { Action = InstallAction.Install, ModuleName = module.Name });
+            InstallStatusEvent?.Invoke(this, new InstallStatusEventArgs { Action = InstallAction.Install });
             string folder = module.FolderPath ?? Path.Combine(RecoveryMediaPath, Drivers.Contains(module) ? "Drivers" : "Applications", module.Name);
             string setup = Path.Combine(folder, "setup.exe");
             int exitCode;
@@ -139,26 +138,17 @@ namespace VAIOREAD
             catch (Exception ex)
             {
                 Utility.Log(LoggingLevel.ErrorsOnly, "setup of " + module.Name + " failed to start: " + ex.Message);
-                SetupFailedEvent?.Invoke(this, new SetupFailedEventArgs { ModuleName = module.Name, SetupPath = setup, Message = ex.Message });
+                SetupFailedEvent?.Invoke(this, new SetupFailedEventArgs());
                 return;
             }
             Utility.Log(exitCode == 0 ? LoggingLevel.InformationPlus : LoggingLevel.ErrorsOnly,
                 "setup of " + module.Name + " exited with " + exitCode);
-            RaiseFinished(module.Name, exitCode == 0 ? InstallStatus.Install_ProceedingWithAnotherPackage : InstallStatus.Install_Finished, exitCode);
+            RaiseFinished(exitCode == 0 ? InstallStatus.Install_ProceedingWithAnotherPackage : InstallStatus.Install_Finished);
         }
 
-        private void RaiseFinished(string moduleName, InstallStatus status, int exitCode)
+        private void RaiseFinished(InstallStatus status)
         {
-            InstallFinishedEvent?.Invoke(this, new InstallFinishedEventArgs { ModuleName = moduleName, Status = status, ExitCode = exitCode });
-        }
-
-        /// <summary>Forgets the lists and the selection.</summary>
-        internal void Reset()
-        {
-            Applications = new List<ModuleView>();
-            Drivers = new List<ModuleView>();
-            OnPropertyChanged("Applications");
-            OnPropertyChanged("Drivers");
+            InstallFinishedEvent?.Invoke(this, new InstallFinishedEventArgs { Status = status });
         }
 
         private void OnPropertyChanged(string propertyName)
@@ -170,8 +160,6 @@ namespace VAIOREAD
     /// <summary>Library-wide settings: the log level and the clean-up after an install.</summary>
     public static class Utility
     {
-        private static readonly object _lock = new object();
-        private static readonly List<WeakReference<AppsDriversRecovery>> _instances = new List<WeakReference<AppsDriversRecovery>>();
         private static LoggingLevel _level = LoggingLevel.Empty;
 
         /// <summary>Messages tagged at or above <paramref name="level"/> go to Console.Error; Empty turns logging off.</summary>
@@ -186,27 +174,9 @@ namespace VAIOREAD
                 Console.Error.WriteLine("VAIOREAD: " + message);
         }
 
-        internal static void Register(AppsDriversRecovery instance)
-        {
-            lock (_lock)
-                _instances.Add(new WeakReference<AppsDriversRecovery>(instance));
-        }
-
-        /// <summary>The stand-in makes no temporary files: resets the lists and selection of every instance.</summary>
+        /// <summary>The stand-in makes no temporary files: nothing is left to remove.</summary>
         public static void Cleanup()
         {
-            List<WeakReference<AppsDriversRecovery>> instances;
-            lock (_lock)
-            {
-                instances = new List<WeakReference<AppsDriversRecovery>>(_instances);
-                _instances.Clear();
-            }
-            foreach (WeakReference<AppsDriversRecovery> reference in instances)
-            {
-                AppsDriversRecovery instance;
-                if (reference.TryGetTarget(out instance))
-                    instance.Reset();
-            }
             Log(LoggingLevel.All, "cleaned up");
         }
     }

@@ -36,20 +36,14 @@ namespace VAIOREAD
     public class InstallStatusEventArgs : EventArgs
     {
         public InstallAction Action { get; set; }
-        public string ModuleName { get; set; }
     }
 
     public class InstallFinishedEventArgs : EventArgs
     {
         public InstallStatus Status { get; set; }
-        public string ModuleName { get; set; }
-        public int ExitCode { get; set; }
     }
 
     public class SetupFailedEventArgs : EventArgs
     {
-        public string ModuleName { get; set; }
-        public string SetupPath { get; set; }
-        public string Message { get; set; }
     }
 }
