@@ -187,7 +187,7 @@ namespace ManageMySoftwareBL.Wcf
                         }
                     }
 
-                    string strUninstall = _utilites.ReadVersion(softwareItem.VersionCheckPath);
+                    string strUninstall = _utilites.ReadVersion(_utilites.ReplacePathEnvironment(softwareItem.VersionCheckPath));
                     if (string.IsNullOrEmpty(strUninstall))
                     {
                         SoftwareInformation software = softwareInformationFactory.GetsoftwareByReleaseID(softwareItem.ReleaseId);  

@@ -24,11 +24,13 @@ namespace ManageMySoftwareBL.Tests
         private static readonly SoftwareInformationFactory Db = new SoftwareInformationFactory();
         private static readonly string Today = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
-        // A release row of module "Paint"; its version file app/<release>.txt holds "1.0" when installed.
+        // A release row of module "Paint"; its version file app/<release>.txt (or, named by %ProgramFiles%, Paint/<release>.txt
+        // under the system root's Program Files) holds "1.0" when installed.
         private static SoftwareInformation Seed(TestHost host, string release, string original = null, bool recoverable = true,
-            string type = "Independent", bool installed = true, bool shown = true, bool driver = false)
+            string type = "Independent", bool installed = true, bool shown = true, bool driver = false, bool programFiles = false)
         {
-            string version = Path.Combine(host.Root, "app", release + ".txt");
+            string file = programFiles ? Path.Combine("sys", "Program Files", "Paint", release + ".txt") : Path.Combine("app", release + ".txt");
+            string version = programFiles ? "%ProgramFiles%/Paint/" + release + ".txt" : Path.Combine(host.Root, file);
             var row = new SoftwareInformation
             {
                 SMID = "S" + (original ?? release), ReleaseID = release, OriginalReleaseID = original ?? release, ReleaseType = type,
@@ -40,7 +42,7 @@ namespace ManageMySoftwareBL.Tests
             Assert.True(Db.InsertTable(new[] { row }));
             if (installed)
             {
-                host.Write(Path.Combine("app", release + ".txt"), "1.0");
+                host.Write(file, "1.0");
             }
             return row;
         }
@@ -232,13 +234,21 @@ namespace ManageMySoftwareBL.Tests
         {
             using (var host = new TestHost())
             {
-                SoftwareInformation row = Seed(host, "R1");
+                SoftwareInformation row = Seed(host, "R1"), underProgramFiles = Seed(host, "R2", programFiles: true);
                 string keeps = host.Write(Path.Combine("bin", "keep.exe"), "#!/bin/sh\nexit 0\n", true);
+                string resolved = Path.Combine(host.Root, "sys", "Program Files", "Paint", "R2.txt");
 
                 Assert.False(host.Get<Service>().LaunchProgram(keeps, row.VerificationPath, "", true, Item(row), false));
+                Assert.False(host.Get<Service>().LaunchProgram(keeps, resolved, "", true, Item(underProgramFiles), false));
 
                 Assert.Contains("notice: Uninstalling Paint R1 failed.", host.Output);
+                Assert.Contains("notice: Uninstalling Paint R2 failed.", host.Output);
                 Assert.Equal("1.0", Row("R1").Version);
+                Assert.Equal("1.0", Row("R2").Version);
+
+                // The version path is read where %ProgramFiles% leads: once the uninstaller removes the file, it is done.
+                Assert.True(host.Get<Service>().LaunchProgram(Uninstaller(host), "\"" + resolved + "\"", "", true, Item(underProgramFiles), false));
+                Assert.Equal("2.0", Row("R2").Version);
             }
         }
 
