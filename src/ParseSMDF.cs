@@ -140,7 +140,7 @@ namespace ManageMySoftwareBL
                     if (null != childRoot)
                     {
                         strSmdfVersion = childRoot.GetChildContent(SMDFFORMATVERSION);
-                        if (strSmdfVersion.Length > 3)
+                        if (strSmdfVersion.Length >= 3)
                         {
                             char c = strSmdfVersion[0];
                             int.TryParse(c.ToString() + strSmdfVersion[2].ToString(), out numberSmdfVersion);
@@ -334,7 +334,7 @@ namespace ManageMySoftwareBL
                                     {
                                         strGUIDx64 = childRoot.GetChildContent(GUID, ref isSucess);
 
-                                        strGUIDx64 = isSucess ? strGUIDx86 : "noupdatevalue";
+                                        strGUIDx64 = isSucess ? strGUIDx64 : "noupdatevalue";
                                     }
                                     if (strGUIDx64.Equals("noupdatevalue"))
                                     {

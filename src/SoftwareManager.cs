@@ -710,7 +710,7 @@ namespace ManageMySoftwareBL
                 }
 
 
-                if (softtemp.CategoryInfo != null)
+                if (softtemp.CategoryInfo != null && softtemp.CategoryInfo.Length > 0)
                 {
                     softItem.LearnCategory = softtemp.CategoryInfo[0].CategoryName;
                 }
@@ -1506,7 +1506,7 @@ namespace ManageMySoftwareBL
                     {
                         strTemp = strCommand.Remove(iFirst, 1);
                         int secondSetupindex = strTemp.LastIndexOf("setup.exe");
-                        strTemp = strCommand.Substring(0, secondSetupindex + 9);
+                        strTemp = strTemp.Substring(0, secondSetupindex + 9);
                     }
                     if (iSecond > iFirst)
                     {
@@ -1644,12 +1644,13 @@ namespace ManageMySoftwareBL
                     {
                        // Refeh UI if there is difference between 2 lists.
 				        
-                        // For next time to compare list
-                        _lastUpdateSoftwareList = xme.SoftwareList;
                         if (_eventHandleNet != null && _eventHandleNet.WaitOne(10 * 60 * 1000))
                         {
                             bRelease = true;
                             _eventHandleNet.Reset();
+
+                            // For next time to compare list
+                            _lastUpdateSoftwareList = xme.SoftwareList;
 
                             // Parse xme list
                             ParseUpdateSoftwareList(xme.SoftwareList);
@@ -2072,6 +2073,7 @@ namespace ManageMySoftwareBL
             foreach (string file in filePath)
             {
                 FileNameData ftTemp = new FileNameData();
+                ftTemp.FilePath = file;
 
                 XMLWrapper xmlWrapper = new XMLWrapper();
                 if (xmlWrapper.LoadXmlFile(file))
@@ -2085,7 +2087,6 @@ namespace ManageMySoftwareBL
                     DateTime.TryParse(strUTC, out dt);
 
                     ftTemp.DT = dt;
-                    ftTemp.FilePath = file;
                 }
                 fileSortedTimeList.Add(ftTemp);
             }
@@ -3036,7 +3037,7 @@ namespace ManageMySoftwareBL
                         {
                             softwareInformationFactory.InsertSoftwareLearnFileInfo(learnItem);
                         }
-                        File.Create(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + "fdbcee3d-932c-4eeb-b8e3-80854827113b.dat");
+                        File.Create(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + "fdbcee3d-932c-4eeb-b8e3-80854827113b.dat").Dispose();
                     }
                 }
             }
@@ -3646,8 +3647,11 @@ namespace ManageMySoftwareBL
 				if (icon != null)
 				{
 					// Save extracted icon.
-					System.Drawing.Bitmap bm = icon.ToBitmap();
-					bm.Save(strDestIcon, System.Drawing.Imaging.ImageFormat.Png);
+					using (System.Drawing.Bitmap bm = icon.ToBitmap())
+					{
+						bm.Save(strDestIcon, System.Drawing.Imaging.ImageFormat.Png);
+					}
+					icon.Dispose();
 					// change the item info to write to db in the last.
 						strRet = strDestIcon;
 					}

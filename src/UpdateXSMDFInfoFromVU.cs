@@ -186,8 +186,14 @@ namespace ManageMySoftwareBL
                         }
 
                         string strDesPath = Path.Combine(VCPathManager.VCProgramDataPath, "SMDF", Path.GetFileName(strTempPath));
-                        File.Copy(strTempPath, strDesPath, true);
-                        File.Delete(strTempPath);
+                        try
+                        {
+                            File.Copy(strTempPath, strDesPath, true);
+                            File.Delete(strTempPath);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     lock (_lockForQueue)
                     {
@@ -200,13 +206,13 @@ namespace ManageMySoftwareBL
             }
             finally
             {
+                _threadCompleteEvent.Set();
+
                 if (isValidSMDFFile && _refreshUI != null)
                 {
                     EventArgs eArgs = new EventArgs();
                     _refreshUI(this, eArgs);
                 }
-
-                _threadCompleteEvent.Set();
             }
         }
 
@@ -302,7 +308,7 @@ namespace ManageMySoftwareBL
                     {
                         if (softItem.Releasetype.ToLowerInvariant().Contains("ato-nose"))
                         {
-                            if (!_softInfoFactory.IsExistSoftwareItem(softItem.SMID, true) && !_softInfoFactory.IsExistSoftwareItem(softItem.ReleaseId, false) && UpdateSoftwareInformationTable(SMDFSoftware))
+                            if (!_softInfoFactory.IsExistSoftwareItem(softItem.SMID, true) && !_softInfoFactory.IsExistSoftwareItem(softItem.ReleaseId, false) && UpdateSoftwareInformationTable(new[] { softItem }))
                             {
                                 ParseCategoryInfo parseCategory = new ParseCategoryInfo();
                                 SoftwareCategory[] categoryItem = parseCategory.ParseCategory(XSMDFPath);
@@ -314,7 +320,7 @@ namespace ManageMySoftwareBL
                         }
                         else if (softItem.Releasetype.ToLowerInvariant().Contains("sustaining"))
                         {
-                            if (UpdateSoftwareInformationTable(SMDFSoftware))
+                            if (UpdateSoftwareInformationTable(new[] { softItem }))
                             {
                                 ParseCategoryInfo parseCategory = new ParseCategoryInfo();
                                 SoftwareCategory[] categoryItem = parseCategory.ParseCategory(XSMDFPath);

@@ -207,15 +207,14 @@ namespace ManageMySoftwareBL
                                 {
                                     strContainPath = this.GetPathContainFromParam(s);
                                 }
+                                // an entry of the other architecture is kept only until the matching one is found
                                 if (Environment.Is64BitOperatingSystem && strContainPath.Contains("x86"))
                                 {
-                                    strValidPath = this.ReplacePathEnvironment(strContainPath);
-                                    break;
+                                    strValidPath = string.IsNullOrEmpty(strValidPath) ? this.ReplacePathEnvironment(strContainPath) : strValidPath;
                                 }
                                 else if (!Environment.Is64BitOperatingSystem && !strContainPath.Contains("x86"))
                                 {
-                                    strValidPath = this.ReplacePathEnvironment(strContainPath);
-                                    break;
+                                    strValidPath = string.IsNullOrEmpty(strValidPath) ? this.ReplacePathEnvironment(strContainPath) : strValidPath;
                                 }
                                 else if (Environment.Is64BitOperatingSystem && !strContainPath.Contains("x86"))
                                 {
@@ -380,7 +379,7 @@ namespace ManageMySoftwareBL
                     else
                     {
                         string str = " (x86)";
-                        if (!Environment.Is64BitOperatingSystem && strPathApplication.Contains("x86"))
+                        if (!Environment.Is64BitOperatingSystem && strPathApplication.Contains(str))
                         {
                             int index = strPathApplication.IndexOf(str);
                             strReplacedPath = strPathApplication.Remove(index, str.Length);
@@ -610,6 +609,7 @@ namespace ManageMySoftwareBL
                             keyValue = clonedKey.GetValue(strKeyName) as string;
                             clonedKey.Close();
                         }
+                        bkey.Close();
                     }
                 }
                 // If software is 32 bit and installed in 32bit OS then strPath obtain "SOFTWARE\Wow6432Node\"

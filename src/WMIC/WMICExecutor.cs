@@ -60,6 +60,8 @@ namespace WMIC
 
             _process.Start();
             _process.WaitForExit();
+            _process.Dispose();
+            _process = null;
         }
 
         #endregion

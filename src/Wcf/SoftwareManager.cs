@@ -171,19 +171,25 @@ namespace ManageMySoftwareBL.Wcf
                             strUninstaller = Path.Combine(tempFolderPath, "setup.exe");
 
                             int num = strUnisallParameter.IndexOf(sourceFile);
-                            strUnisallParameter = strUnisallParameter.Remove(num, sourceFile.Length + 1);
+                            strUnisallParameter = strUnisallParameter.Remove(num, Math.Min(sourceFile.Length + 1, strUnisallParameter.Length - num));
                             _logger.Log("LaunchProgram " + strUnisallParameter, Category.Info, Priority.High);
                         }
 
                         _logger.Log("LaunchProgram start", Category.Info, Priority.High);
                         Form hideForm = new Form();
-                        PopUpHideDialog(hideForm);
-                        VCCommonFunc.Instance.LaunchProgram(strUninstaller, strUnisallParameter, path, bWait);
-                        hideForm.Close();
-                        if(bExistTemFile)
+                        try
                         {
-                            _logger.Log("LaunchProgram  delete copied files", Category.Info, Priority.Medium);
-                            DeleteCopyFiles(tempFolderPath);
+                            PopUpHideDialog(hideForm);
+                            VCCommonFunc.Instance.LaunchProgram(strUninstaller, strUnisallParameter, path, bWait);
+                        }
+                        finally
+                        {
+                            hideForm.Close();
+                            if(bExistTemFile)
+                            {
+                                _logger.Log("LaunchProgram  delete copied files", Category.Info, Priority.Medium);
+                                DeleteCopyFiles(tempFolderPath);
+                            }
                         }
                     }
 
@@ -405,6 +411,7 @@ namespace ManageMySoftwareBL.Wcf
             try
             {
                 _bRestore = bRestoreClicked;
+                _bSucceed = false;
                 _installsoftwareItem = softwareItem;
 
                 if (AppCore.StateManager.RequestLock(this, LockType.SoftwareUpdateLock))
@@ -448,6 +455,11 @@ namespace ManageMySoftwareBL.Wcf
                         {
                             case GotAppDriverList.GotAppDriverList_RequestPending:
                                 enListRequestResult = appsDriversRecovery.GetAppDriverList();
+                                if (enListRequestResult == GotAppDriverList.GotAppDriverList_RequestPending ||
+                                    enListRequestResult == GotAppDriverList.GotAppDriverList_InProgress)
+                                {
+                                    InstallNofityFunction(softwareItem, false);
+                                }
                                 break;
                             case GotAppDriverList.GotAppDriverList_Succeeded:
                                 AppDriverFinalized(ListStatus.ListStatus_Succeeded);
@@ -486,8 +498,11 @@ namespace ManageMySoftwareBL.Wcf
                                     }
                                     x++;
                                 }
-                                module.IsSelected = true;
-                                appsDriversRecovery.Drivers[x] = module;
+                                if (module != null)
+                                {
+                                    module.IsSelected = true;
+                                    appsDriversRecovery.Drivers[x] = module;
+                                }
                             }
 
                             // proceed to install if there's a match found
@@ -507,6 +522,10 @@ namespace ManageMySoftwareBL.Wcf
                                 // clean up
                                 UnsubscribeFromVCIEventsFinal();
                                 bStarted = true;
+                            }
+                            else
+                            {
+                                InstallNofityFunction(softwareItem, false);
                             }
 
                             VAIOREAD.Utility.Cleanup();
@@ -1290,7 +1309,9 @@ namespace ManageMySoftwareBL.Wcf
             }
             catch
             {
-
+                // an incomplete copy is not run: remove it and report the failure
+                DeleteCopyFiles(strDestDirectory);
+                throw;
             }
         }
 

@@ -355,6 +355,57 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
+        // J13 branch: a file whose copy in the data folder is held open stays where it is; the queue goes on
+        [Fact]
+        public void WatchedFolderGoesOnPastAFileItCannotMove()
+        {
+            using (var host = new TestHost())
+            {
+                string first = Smdf(host, "watch/smdf-ep1.xml", "2015", Release("Ato-Nose", "SM-EP1", "R-EP1", "Ep1"));
+                Smdf(host, "watch/smdf-ep2.xml", "2015", Release("Ato-Nose", "SM-EP2", "R-EP2", "Ep2"));
+                using (File.Open(host.Write("data/SMDF/smdf-ep1.xml", ""), FileMode.Open, FileAccess.Read, FileShare.None))
+                using (File.Open(host.Write("data/SMDF/smdf-ep2.xml", ""), FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    UpdateFromWatchedFolder(host);
+                }
+
+                // whichever file comes first, the other one is read too
+                Assert.Equal(new[] { "R-EP1", "R-EP2" }, new[] { Row("R-EP1").ReleaseID, Row("R-EP2").ReleaseID });
+                Assert.True(File.Exists(first));
+            }
+        }
+
+        // J13 branch: a file that comes while the view refreshes (the folder is read again meanwhile) is taken too
+        [Fact]
+        public void WatchedFolderTakesAFileThatComesWhileTheViewRefreshes()
+        {
+            using (var host = new TestHost())
+            {
+                Smdf(host, "watch/smdf-ep1.xml", "2015", Release("Ato-Nose", "SM-EP1", "R-EP1", "Ep1"));
+                var xsmdf = host.Get<IEventForUpdateXSMDF>();
+                var second = new ManualResetEvent(false);
+                int refreshes = 0;
+                xsmdf.OnRefreshUI += (s, e) =>
+                {
+                    if (Interlocked.Increment(ref refreshes) == 1)
+                    {
+                        Smdf(host, "watch/smdf-ep2.xml", "2015", Release("Ato-Nose", "SM-EP2", "R-EP2", "Ep2"));
+                        xsmdf.BeginUpdateWhenOpenVC();
+                    }
+                    else
+                    {
+                        second.Set();
+                    }
+                };
+
+                UpdateFromWatchedFolder(host);
+
+                Assert.True(second.WaitOne(20000));
+                Assert.Equal("R-EP2", Row("R-EP2").ReleaseID);
+                Assert.True(File.Exists(host.Data + "SMDF/smdf-ep2.xml"));
+            }
+        }
+
         // J16
         [Fact]
         public void ValidDatabaseIsTrueOnlyOnceTheDatabaseExists()

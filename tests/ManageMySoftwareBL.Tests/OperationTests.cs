@@ -271,6 +271,11 @@ namespace ManageMySoftwareBL.Tests
                 Assert.Equal(new[] { row.VerificationPath, "x" }, seen.Skip(1));
                 Assert.False(Directory.Exists(seen[0]));
                 Assert.Contains("notice: Paint R1 has been uninstalled.", host.Output);
+
+                // the flag may also stand last
+                SoftwareInformation last = Seed(host, "R2");
+                Assert.True(host.Get<Service>().LaunchProgram(setup, last.VerificationPath + " -runfromtemp", "", true, Item(last), false));
+                Assert.False(File.Exists(last.VerificationPath));
             }
         }
 

@@ -92,7 +92,7 @@ public class RuleTests
         Assert.Equal("1.0.0", header.SmdfFormatVersion);
         Assert.Equal(new[] { "SM-1|R1|en_US|One|" + No }, names);
 
-        Assert.Empty(Parse(host, "3.0", release, out names, out header));
+        Assert.Empty(Parse(host, "3", release, out names, out header));
         Assert.Null(header);
     }
 
@@ -120,7 +120,7 @@ public class RuleTests
         host.Write("sys/Program Files/Acme/app.exe", "");
         var u = new Utilities();
         foreach (string p in new[] { "\"%ProgramFiles%/Acme/app.exe\" /run", "%ProgramFiles%/Acme/app.exe /run x", "%ProgramFiles%/Acme/app.exe -run",
-            "\"%ProgramFiles%/Acme/app.exe\" /a;%ProgramFiles(x86)%/Acme/app.exe -b" })
+            "\"%ProgramFiles%/Acme/app.exe\" /a;%ProgramFiles(x86)%/Acme/app.exe -b", "%ProgramFiles(x86)%/Acme/app.exe -b;\"%ProgramFiles%/Acme/app.exe\" /a" })
         {
             Assert.Equal(pf + "/Acme/app.exe", u.GetValidAppPath(p));
         }
