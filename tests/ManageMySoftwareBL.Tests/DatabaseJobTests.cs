@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ManageMySoftwareBL.Tests
 {
-    /// <summary>J3 update from the SMDF folder, J4 icons, J5 list, J11 update tool message, J13 watched folder, J16 database check.</summary>
+    /// <summary>Update from the SMDF folder, icons, list, update tool message, watched folder, database check.</summary>
     public class DatabaseJobTests
     {
         private const string Guid = "{0D6E2D3A-1111-4222-8333-944445555666}";
@@ -57,7 +57,7 @@ namespace ManageMySoftwareBL.Tests
         private static string[] Log(TestHost host) => XDocument.Load(host.Data + "SMDFStatusLog.xml").Descendants("SMDFLogItem")
             .Select(e => (string)e.Element("Filename") + "=" + (string)e.Element("Status")).ToArray();
 
-        // J3
+        // update from the SMDF folder
         [Fact]
         public void UpdateDataBaseAppliesSmdfFolderFilesLearnLogAndRaisesReGetSoftwareList()
         {
@@ -95,7 +95,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J3: registry uninstall data
+        // update from the SMDF folder: registry uninstall data
         [Fact]
         public void UpdateToDataBaseByGuidFillsEmptyColumnsFromTheUninstallKey()
         {
@@ -117,7 +117,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J3 branches: files refused (the log keeps only the last Failed line: each new line first drops the Failed ones)
+        // update from the SMDF folder, branches: files refused (the log keeps only the last Failed line: each new line first drops the Failed ones)
         [Fact]
         public void UpdateDataBaseRefusesAtoNoseForAKnownSmidAndSustainingForAnItemNotInstalled()
         {
@@ -136,7 +136,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J3 branches: a later sustaining patch replaces the earlier one
+        // update from the SMDF folder, branches: a later sustaining patch replaces the earlier one
         [Fact]
         public void UpdateDataBaseReplacesAnEarlierSustainingPatchAndMovesItsName()
         {
@@ -159,7 +159,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J3 branches: order by Timestamp, files done once, independent release ids
+        // update from the SMDF folder, branches: order by Timestamp, files done once, independent release ids
         [Fact]
         public void UpdateDataBaseAppliesFilesOldestFirstOnceAndNumbersIndependentReleases()
         {
@@ -188,7 +188,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J4
+        // icons
         [Fact]
         public void CheckIconParameterCopiesTheIconBesideTheProgramOrStoresTheDefault()
         {
@@ -207,7 +207,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J5
+        // list
         [Fact]
         public void GetSoftwareListGivesInstalledStateGroupsAndShowFlags()
         {
@@ -251,7 +251,7 @@ namespace ManageMySoftwareBL.Tests
         private static UpdateSoftware Update(string smid, bool flag, string xsmdf = "", string icon = "") =>
             new UpdateSoftware { SMID = smid, XSMDFPath = xsmdf, IconPath = icon, UpdateFlag = flag };
 
-        // J11
+        // update tool message
         [Fact]
         public void UpdateToolMessageCopiesFilesInsertsAtoNoseMarksUpdatesAndRollsBackWithdrawn()
         {
@@ -280,7 +280,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J11 branches
+        // update tool message, branches
         [Fact]
         public void UpdateToolMessageSkipsARepeatedListAndItemsNotInstalledAndWithdrawsAnUnrecordedUpdate()
         {
@@ -312,7 +312,7 @@ namespace ManageMySoftwareBL.Tests
             Assert.True(refreshed.WaitOne(20000));
         }
 
-        // J13
+        // watched folder
         [Fact]
         public void WatchedFolderXsmdfIsParsedMovedShownAndRefreshesTheView()
         {
@@ -336,7 +336,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J13 branch: the watched folder's own sustaining path
+        // watched folder, branch: the watched folder's own sustaining path
         [Fact]
         public void WatchedFolderSustainingPatchReplacesTheInstalledOriginal()
         {
@@ -355,7 +355,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J13 branch: a file whose copy in the data folder is held open stays where it is; the queue goes on
+        // watched folder, branch: a file whose copy in the data folder is held open stays where it is; the queue goes on
         [Fact]
         public void WatchedFolderGoesOnPastAFileItCannotMove()
         {
@@ -375,7 +375,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J13 branch: a file that comes while the view refreshes (the folder is read again meanwhile) is taken too
+        // watched folder, branch: a file that comes while the view refreshes (the folder is read again meanwhile) is taken too
         [Fact]
         public void WatchedFolderTakesAFileThatComesWhileTheViewRefreshes()
         {
@@ -406,7 +406,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // J16
+        // database check
         [Fact]
         public void ValidDatabaseIsTrueOnlyOnceTheDatabaseExists()
         {

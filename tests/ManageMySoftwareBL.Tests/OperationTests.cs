@@ -17,7 +17,8 @@ using Service = ManageMySoftwareBL.Wcf.SoftwareManager;
 
 namespace ManageMySoftwareBL.Tests
 {
-    // Jobs J6-J10, J12, J14, J15. Service side: the WCF service object; front end: ISoftwareManager, whose hop to the
+    // Install, uninstall, restore, continue after restart, restart / shut down, database busy query, completion notices,
+    // software hub view. Service side: the WCF service object; front end: ISoftwareManager, whose hop to the
     // service cannot work here, so the service's answer comes in through ISoftwareManagerCompleteContract.
     public class OperationTests
     {
@@ -98,7 +99,7 @@ namespace ManageMySoftwareBL.Tests
             host.Get<ISoftwareManagerCompleteContract>().NotifyCompletedStatus(true);
         }
 
-        // ---- J6 install ----
+        // ---- install ----
 
         [Fact]
         public void InstallRunsTheModuleSetupFromTheMediaThenUpdatesTheRowAndNotifies()
@@ -182,7 +183,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J7 uninstall ----
+        // ---- uninstall ----
 
         [Fact]
         public void UninstallRunsTheUninstallerThenUpdatesTheRowAndNotifies()
@@ -309,7 +310,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J8 restore ----
+        // ---- restore ----
 
         [Fact]
         public void RestoreUninstallsThenInstallsFromTheMediaAndNotifiesRestored()
@@ -373,7 +374,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J9 continue after restart ----
+        // ---- continue after restart ----
 
         [Fact]
         public void ContinueToInstallParameterTakesTheScheduledItemAndClearsIt()
@@ -391,7 +392,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J10 restart / shut down ----
+        // ---- restart / shut down ----
 
         [Fact]
         public void RestartAndShutdownAreRequestedAndTheDialogRequestRaisesTheEvent()
@@ -412,7 +413,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J12 database busy query ----
+        // ---- database busy query ----
 
         [Fact]
         public void DatabaseStatusQueryIsTrueOnlyWhileTheDatabaseEventIsHeld()
@@ -437,7 +438,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J14 completion notices (NotifyCompletedStatus: the front end tests above) ----
+        // ---- completion notices (NotifyCompletedStatus: the front end tests above) ----
 
         [Fact]
         public void RefreshUpdateButtonNoticeAsksTheFrontEndToReadTheListAgain()
@@ -453,7 +454,7 @@ namespace ManageMySoftwareBL.Tests
             }
         }
 
-        // ---- J15 software hub view ----
+        // ---- software hub view ----
 
         [Fact]
         public void GotoSoftwareHubViewPublishesTheSoftwareParameter()

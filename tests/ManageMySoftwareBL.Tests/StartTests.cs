@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManageMySoftwareBL.Tests
 {
-    /// <summary>J1 start as the system service, J2 -createdatabase.</summary>
+    /// <summary>Start as the system service, -createdatabase.</summary>
     public class StartTests
     {
         [Fact]
