@@ -23,8 +23,8 @@ namespace ManageMySoftwareBL
     {
         #region "folder path"
         private Utilities _utilities = new Utilities();
-        private readonly string UpdateLogFilePath = Path.Combine(VCPathManager.VCProgramDataPath, "SMDFStatusLog.xml");
-        private readonly string UpdateSMDFPATH = Path.Combine(VCPathManager.VCProgramDataPath, "SMDF") + Path.DirectorySeparatorChar;
+        private readonly string UpdateLogFilePath = Path.Combine(VCPathManager.VCProgramDataPath, Constants.UPDATE_LOG_FILE_NAME);
+        private readonly string UpdateSMDFPATH = Path.Combine(VCPathManager.VCProgramDataPath, Constants.SMDF_FOLDER) + Path.DirectorySeparatorChar;
         #endregion
         private System.Collections.Generic.List<string> _strLocalizedData = new System.Collections.Generic.List<string>();
         private System.Collections.Generic.List<VAIOCare.Utilities.VCUtilities.SoftwareCategory> _softwareCategoryList = new System.Collections.Generic.List<VAIOCare.Utilities.VCUtilities.SoftwareCategory>();
@@ -73,7 +73,7 @@ namespace ManageMySoftwareBL
             }
 
 
-            CrossModuleCommunication<QueryDataBaseStatusXME>.SubscribeForQuery("ManageMySoftwareBL", QueryDatabaseStatus);
+            CrossModuleCommunication<QueryDataBaseStatusXME>.SubscribeForQuery(Constants.PLUGIN_NAME, QueryDatabaseStatus);
 
             #region " For System service " 
 

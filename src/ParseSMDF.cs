@@ -207,7 +207,7 @@ namespace ManageMySoftwareBL
 
                                 if (!isSucess)
                                 {
-                                    strSMID = "noupdatevalue";
+                                    strSMID = Constants.NOUPDATEVALUE;
                                 }
 
                                 if (!string.IsNullOrEmpty(strSMID))
@@ -216,7 +216,7 @@ namespace ManageMySoftwareBL
 
                                     if (!isSucess)
                                     {
-                                        strHidefromManageList = "noupdatevalue";
+                                        strHidefromManageList = Constants.NOUPDATEVALUE;
                                     }
 
                                     strReleaseId = childRoot.GetChildContent(RELEASEID, ref isSucess);
@@ -228,12 +228,12 @@ namespace ManageMySoftwareBL
                                         {
                                             try
                                             {
-                                                strReleaseId = VCCommonFunc.GetRegistryValue("StrForIndependent");
+                                                strReleaseId = VCCommonFunc.GetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY);
 
                                                 if (string.IsNullOrEmpty(strReleaseId) && _commonFunc != null)
                                                 {
-                                                    _commonFunc.SetRegistryValue("StrForIndependent", "Ind_100");
-                                                    strReleaseId = "Ind_100";
+                                                    _commonFunc.SetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY, Constants.INDEPENDENT_INITIAL_VALUE);
+                                                    strReleaseId = Constants.INDEPENDENT_INITIAL_VALUE;
                                                 }
 
                                                 // just modify increase scan cnt in registry if the release items not exist in Table RELEASE_ITEM
@@ -247,7 +247,7 @@ namespace ManageMySoftwareBL
 
                                                         if (_commonFunc != null)
                                                         {
-                                                            _commonFunc.SetRegistryValue("StrForIndependent", strReleaseId);
+                                                            _commonFunc.SetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY, strReleaseId);
                                                         }
                                                     }
                                                 }
@@ -259,21 +259,21 @@ namespace ManageMySoftwareBL
                                     }
                                     else if (!isSucess)
                                     {
-                                        strReleaseId = "noupdatevalue";
+                                        strReleaseId = Constants.NOUPDATEVALUE;
                                     }
 
                                     strVendor = childRoot.GetChildContent(VENDOR, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strVendor = "noupdatevalue";
+                                        strVendor = Constants.NOUPDATEVALUE;
                                     }
 
                                     strInstalledSize = childRoot.GetChildContent(INSTALLEDSIZE, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strInstalledSize = "noupdatevalue";
+                                        strInstalledSize = Constants.NOUPDATEVALUE;
                                     }
 
                                     strVerificationPathx86 = childRoot.GetChildContentsByAttribute(VERIFICATIONPATH, TYPE, STR_X86);
@@ -294,28 +294,28 @@ namespace ManageMySoftwareBL
 
                                     if (!isSucess && string.IsNullOrEmpty(strVerificationPath))
                                     {
-                                        strVerificationPath = "noupdatevalue";
+                                        strVerificationPath = Constants.NOUPDATEVALUE;
                                     }
 
                                     strUninstallable = childRoot.GetChildContent(UNINSTALLABLE, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strUninstallable = "noupdatevalue";
+                                        strUninstallable = Constants.NOUPDATEVALUE;
                                     }
 
                                     strUnistallRebootShutdown = childRoot.GetChildContent(UNISTALLREBOOTSHUTDOWN, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strUnistallRebootShutdown = "noupdatevalue";
+                                        strUnistallRebootShutdown = Constants.NOUPDATEVALUE;
                                     }
 
                                     // Parsing Version
                                     strVersion = childRoot.GetChildContent(VERSION, ref isSucess);
                                     if (!isSucess)
                                     {
-                                        strVersion = "noupdatevalue";
+                                        strVersion = Constants.NOUPDATEVALUE;
                                     }
 
                                     // Parsing GUIDx86
@@ -325,7 +325,7 @@ namespace ManageMySoftwareBL
                                         // Parsing GUIDx86
                                         strGUIDx86 = childRoot.GetChildContent(GUID, ref isSucess);
 
-                                        strGUIDx86 = isSucess ? strGUIDx86 : "noupdatevalue";
+                                        strGUIDx86 = isSucess ? strGUIDx86 : Constants.NOUPDATEVALUE;
                                     }
 
                                     // Parsing GUIDx64
@@ -334,9 +334,9 @@ namespace ManageMySoftwareBL
                                     {
                                         strGUIDx64 = childRoot.GetChildContent(GUID, ref isSucess);
 
-                                        strGUIDx64 = isSucess ? strGUIDx64 : "noupdatevalue";
+                                        strGUIDx64 = isSucess ? strGUIDx64 : Constants.NOUPDATEVALUE;
                                     }
-                                    if (strGUIDx64.Equals("noupdatevalue"))
+                                    if (strGUIDx64.Equals(Constants.NOUPDATEVALUE))
                                     {
                                         strGUIDx64 = strGUIDx86;
                                     }
@@ -389,7 +389,7 @@ namespace ManageMySoftwareBL
                                         }
                                         else if (!isSucess)
                                         {
-                                            strPathToApplication = "noupdatevalue";
+                                            strPathToApplication = Constants.NOUPDATEVALUE;
                                         }
                                         else
                                         {
@@ -446,7 +446,7 @@ namespace ManageMySoftwareBL
                                         }
                                         else if (!isSucess)
                                         {
-                                            strUninstallCommand = "noupdatevalue";
+                                            strUninstallCommand = Constants.NOUPDATEVALUE;
                                         }
                                         else
                                         {
@@ -474,14 +474,14 @@ namespace ManageMySoftwareBL
 
                                             if (!isSucess)
                                             {
-                                                softwareLocal.Name = "noupdatevalue";
+                                                softwareLocal.Name = Constants.NOUPDATEVALUE;
                                             }
 
                                             // Get Summary for String element
                                             softwareLocal.Summary = localizedData.GetChildContent(SUMMARY, ref isSucess);
                                             if (!isSucess)
                                             {
-                                                softwareLocal.Summary = "noupdatevalue";
+                                                softwareLocal.Summary = Constants.NOUPDATEVALUE;
                                             }
                                             softwareNameSummaryList.Add(softwareLocal);
 
@@ -572,7 +572,7 @@ namespace ManageMySoftwareBL
 
                                 if (!isSucess)
                                 {
-                                    strSMID = "noupdatevalue";
+                                    strSMID = Constants.NOUPDATEVALUE;
                                 }
 
                                 if (!string.IsNullOrEmpty(strSMID))
@@ -581,7 +581,7 @@ namespace ManageMySoftwareBL
 
                                     if (!isSucess)
                                     {
-                                        strHidefromManageList = "noupdatevalue";
+                                        strHidefromManageList = Constants.NOUPDATEVALUE;
                                     }
 
                                     strReleaseId = childRoot.GetChildContent(RELEASEID, ref isSucess);
@@ -593,12 +593,12 @@ namespace ManageMySoftwareBL
                                         {
                                             try
                                             {
-                                                strReleaseId = VCCommonFunc.GetRegistryValue("StrForIndependent");
+                                                strReleaseId = VCCommonFunc.GetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY);
 
                                                 if (string.IsNullOrEmpty(strReleaseId) && _commonFunc != null)
                                                 {
-                                                    _commonFunc.SetRegistryValue("StrForIndependent", "Ind_100");
-                                                    strReleaseId = "Ind_100";
+                                                    _commonFunc.SetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY, Constants.INDEPENDENT_INITIAL_VALUE);
+                                                    strReleaseId = Constants.INDEPENDENT_INITIAL_VALUE;
                                                 }
 
                                                 // just modify increase scan cnt in registry if the release items not exist in Table RELEASE_ITEM
@@ -612,7 +612,7 @@ namespace ManageMySoftwareBL
 
                                                         if (_commonFunc != null)
                                                         {
-                                                            _commonFunc.SetRegistryValue("StrForIndependent", strReleaseId);
+                                                            _commonFunc.SetRegistryValue(Constants.INDEPENDENT_NUMBER_IN_REGISTRY, strReleaseId);
                                                         }
                                                     }
                                                 }
@@ -624,56 +624,56 @@ namespace ManageMySoftwareBL
                                     }
                                     else if (!isSucess)
                                     {
-                                        strReleaseId = "noupdatevalue";
+                                        strReleaseId = Constants.NOUPDATEVALUE;
                                     }
 
                                     strVendor = childRoot.GetChildContent(VENDOR, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strVendor = "noupdatevalue";
+                                        strVendor = Constants.NOUPDATEVALUE;
                                     }
 
                                     strInstalledSize = childRoot.GetChildContent(INSTALLEDSIZE, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strInstalledSize = "noupdatevalue";
+                                        strInstalledSize = Constants.NOUPDATEVALUE;
                                     }
 
                                     strVerificationPath = childRoot.GetChildContent(VERIFICATIONPATH, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strVerificationPath = "noupdatevalue";
+                                        strVerificationPath = Constants.NOUPDATEVALUE;
                                     }
 
                                     strUninstallable = childRoot.GetChildContent(UNINSTALLABLE, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strUninstallable = "noupdatevalue";
+                                        strUninstallable = Constants.NOUPDATEVALUE;
                                     }
 
                                     strUninstallCommand = childRoot.GetChildContent(UNISTALLCOMMAND, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strUninstallCommand = "noupdatevalue";
+                                        strUninstallCommand = Constants.NOUPDATEVALUE;
                                     }
 
                                     strPathToApplication = childRoot.GetChildContent(PATHTOAPPLICATION, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strPathToApplication = "noupdatevalue";
+                                        strPathToApplication = Constants.NOUPDATEVALUE;
                                     }
 
                                     strUnistallRebootShutdown = childRoot.GetChildContent(UNISTALLREBOOTSHUTDOWN, ref isSucess);
 
                                     if (!isSucess)
                                     {
-                                        strUnistallRebootShutdown = "noupdatevalue";
+                                        strUnistallRebootShutdown = Constants.NOUPDATEVALUE;
                                     }
 
                                     // get Localized Data
@@ -697,14 +697,14 @@ namespace ManageMySoftwareBL
 
                                             if (!isSucess)
                                             {
-                                                softwareLocal.Name = "noupdatevalue";
+                                                softwareLocal.Name = Constants.NOUPDATEVALUE;
                                             }
 
                                             // Get Summary for String element
                                             softwareLocal.Summary = localizedData.GetChildContent(SUMMARY, ref isSucess);
                                             if (!isSucess)
                                             {
-                                                softwareLocal.Summary = "noupdatevalue";
+                                                softwareLocal.Summary = Constants.NOUPDATEVALUE;
                                             }
                                             softwareNameSummaryList.Add(softwareLocal);
 

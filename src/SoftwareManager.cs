@@ -76,8 +76,8 @@ namespace ManageMySoftwareBL
 
 		// original file learn
 		private const string LEARNFOLDER = @"C:\ProgramData\Sony Corporation\VAIO Care Learn\";
-		private readonly string UpdateSMDFPATH = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "SMDF") + Path.DirectorySeparatorChar;
-		private readonly string UpdateLogFilePath = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, "SMDFStatusLog.xml");
+		private readonly string UpdateSMDFPATH = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, Constants.SMDF_FOLDER) + Path.DirectorySeparatorChar;
+		private readonly string UpdateLogFilePath = Path.Combine(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath, Constants.UPDATE_LOG_FILE_NAME);
 		// Learn file
 		private const string LEARNXML = @"\Learn.xml";
 		private const string BACKGROUNDSCREENSHOT = @"\BackgroundScreenshot.png";
@@ -352,7 +352,7 @@ namespace ManageMySoftwareBL
             {
                 this.IsOs64 = Environment.Is64BitOperatingSystem;
                 SetLocalizationParameters();
-                _eventHandleNet = new EventWaitHandle(true, EventResetMode.ManualReset, "Global\\AcessDatabaseEvent");
+                _eventHandleNet = new EventWaitHandle(true, EventResetMode.ManualReset, Constants.GLOBAL_EVENT_FOR_DATABASE);
             }
             catch
             {
@@ -928,7 +928,7 @@ namespace ManageMySoftwareBL
 				_bFlag = FunctionExcuted.ContinueRestore;
 				_bRestore = true;
                
-                string strRegValue = VCCommonFunc.GetRegistryValue("MMSContinueToInstall");
+                string strRegValue = VCCommonFunc.GetRegistryValue(Constants.MMS_CONTINUETOINSTALL);
 
 				//for backup
 				if (!string.IsNullOrEmpty(strRegValue)
@@ -949,7 +949,7 @@ namespace ManageMySoftwareBL
 
                     if (_highCommonFunc != null)
                     {
-                        _highCommonFunc.DeleteRegistryValue("MMSContinueToInstall");
+                        _highCommonFunc.DeleteRegistryValue(Constants.MMS_CONTINUETOINSTALL);
                     }
                     
 					SoftwareInformation item = softwareInformationFactory.GetsoftwareByReleaseID(strReleaseID);
@@ -1588,7 +1588,7 @@ namespace ManageMySoftwareBL
 
         private string GetL10nResource(string key)
         {
-            object result = _localizationService.GetLocalizedResource("ManageMySoftwareBL", key) ?? string.Format("[{0}]", key);
+            object result = _localizationService.GetLocalizedResource(Constants.PLUGIN_NAME, key) ?? string.Format("[{0}]", key);
             return result.ToString();
         }
 
@@ -1972,7 +1972,7 @@ namespace ManageMySoftwareBL
                                 if (softwareInformationFactory.IsExistSoftwareItem(softTemp.SMID,true) 
                                     || softwareInformationFactory.IsExistSoftwareItem(softTemp.ReleaseId,false))
                                 {
-                                    KeepLogUpdatedFile(strPath, "Failed");
+                                    KeepLogUpdatedFile(strPath, Constants.LOG_FAILURE);
                                 }
                                 else if (UpdateSoftwareInformationTable(softInforArray, strIconPath, true))
                                 {
@@ -1981,11 +1981,11 @@ namespace ManageMySoftwareBL
                                     VAIOCare.Utilities.VCUtilities.SoftwareCategory[] softwareCategoryArray = categoryInfo.ParseCategory(strPath);
                                     UpdateCategoryInfoTable(softwareCategoryArray);
                                     UpdateLocalizationNameSummaryTable(softNameSummaryArray, true);
-                                    KeepLogUpdatedFile(strPath, "Success");
+                                    KeepLogUpdatedFile(strPath, Constants.LOG_SUCCESS);
                                 }
                                 else
                                 {
-                                    KeepLogUpdatedFile(strPath, "Failed");
+                                    KeepLogUpdatedFile(strPath, Constants.LOG_FAILURE);
                                 }
 
                             }
@@ -2000,11 +2000,11 @@ namespace ManageMySoftwareBL
                                         VAIOCare.Utilities.VCUtilities.SoftwareCategory[] softwareCategoryArray = categoryInfo.ParseCategory(strPath);
                                         UpdateCategoryInfoTable(softwareCategoryArray);
                                         UpdateLocalizationNameSummaryTable(softNameSummaryArray, true);
-                                        KeepLogUpdatedFile(strPath, "Success");
+                                        KeepLogUpdatedFile(strPath, Constants.LOG_SUCCESS);
                                     }
                                     else
                                     {
-                                        KeepLogUpdatedFile(strPath, "Failed");
+                                        KeepLogUpdatedFile(strPath, Constants.LOG_FAILURE);
                                     }
                                 }
 
@@ -2359,7 +2359,7 @@ namespace ManageMySoftwareBL
             if (softItem != null && !string.IsNullOrEmpty(softItem.ReleaseID))
             {
 
-                if (!string.Equals(softItemfromSMDF.HideFromManageList, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.HideFromManageList, Constants.NOUPDATEVALUE))
                 {
                     bool bHide = softItem.HideForManageList;
                     try
@@ -2376,35 +2376,35 @@ namespace ManageMySoftwareBL
                     softItem.HideForManageList = bHide;
                 }
 
-                if (!string.Equals(softItemfromSMDF.InstalledSize, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.InstalledSize, Constants.NOUPDATEVALUE))
                 {
                     softItem.InstalledSize = softItemfromSMDF.InstalledSize;
                 }
 
-                if (!string.Equals(softItemfromSMDF.PathToApplication, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.PathToApplication, Constants.NOUPDATEVALUE))
                 {
                     softItem.PathToApplication = softItemfromSMDF.PathToApplication;
                 }
 
-                if (!string.Equals(softItemfromSMDF.SMID, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.SMID, Constants.NOUPDATEVALUE))
                 {
                     softItem.SMID = softItemfromSMDF.SMID;
                 }
 
                 //add for identifying A_N_ software
-                if (!string.Equals(softItemfromSMDF.GUIDx86, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.GUIDx86, Constants.NOUPDATEVALUE))
                 {
                     softItem.GUIDx86 = softItemfromSMDF.GUIDx86;
                 }
 
                 //add for identifying A_N_ software
-                if (!string.Equals(softItemfromSMDF.GUIDx64, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.GUIDx64, Constants.NOUPDATEVALUE))
                 {
                     softItem.GUIDx64 = softItemfromSMDF.GUIDx64;
                 }
                 
 
-                if (!string.Equals(softItemfromSMDF.Uninstallable, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.Uninstallable, Constants.NOUPDATEVALUE))
                 {
                     bool bUninstall = softItem.Uninstallable;
                     try
@@ -2422,22 +2422,22 @@ namespace ManageMySoftwareBL
                     softItem.Uninstallable = bUninstall;
                 }
 
-                if (!string.Equals(softItemfromSMDF.UninstallRebootShutdown, "noupdatevalue"))
+                if (!string.Equals(softItemfromSMDF.UninstallRebootShutdown, Constants.NOUPDATEVALUE))
                 {
                     softItem.UninstallRebootShutdown = softItemfromSMDF.UninstallRebootShutdown;
                 }
 
-                if (!string.Equals(softItemfromSMDF.UnistallCommand, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.UnistallCommand, Constants.NOUPDATEVALUE))
                 {
                     softItem.UninstallAppCommand = softItemfromSMDF.UnistallCommand;
                 }
 
-                if (!string.Equals(softItemfromSMDF.Vendor, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.Vendor, Constants.NOUPDATEVALUE))
                 {
                     softItem.Vendor = softItemfromSMDF.Vendor;
                 }
 
-                if (!string.Equals(softItemfromSMDF.VerificaionPath, "noupdatevalue"))//NOUPDATEVALUE
+                if (!string.Equals(softItemfromSMDF.VerificaionPath, Constants.NOUPDATEVALUE))
                 {
                     softItem.VerificationPath = softItemfromSMDF.VerificaionPath;
                 }
@@ -2450,52 +2450,52 @@ namespace ManageMySoftwareBL
             SoftwareInformation[] softInfo = new SoftwareInformation[1];
            
             //in order to hide UI displaying NOUPDATEVALUE
-            if (string.Equals(softTemp.VerificaionPath, "noupdatevalue"))//NOUPDATEVALUE
+            if (string.Equals(softTemp.VerificaionPath, Constants.NOUPDATEVALUE))
             {
                 softTemp.VerificaionPath = string.Empty;
             }
 
-            if (string.Equals(softTemp.InstalledSize, "noupdatevalue"))
+            if (string.Equals(softTemp.InstalledSize, Constants.NOUPDATEVALUE))
             {
                 softTemp.InstalledSize = string.Empty;
             }
 
-            if (string.Equals(softTemp.PathToApplication, "noupdatevalue"))
+            if (string.Equals(softTemp.PathToApplication, Constants.NOUPDATEVALUE))
             {
                 softTemp.PathToApplication = string.Empty;
             }
 
-            if (string.Equals(softTemp.UninstallRebootShutdown, "noupdatevalue"))
+            if (string.Equals(softTemp.UninstallRebootShutdown, Constants.NOUPDATEVALUE))
             {
                 softTemp.UninstallRebootShutdown = string.Empty;
             }
 
-            if (string.Equals(softTemp.Vendor, "noupdatevalue"))
+            if (string.Equals(softTemp.Vendor, Constants.NOUPDATEVALUE))
             {
                 softTemp.Vendor = string.Empty;
             }
 
-            if (string.Equals(softTemp.UnistallCommand, "noupdatevalue"))
+            if (string.Equals(softTemp.UnistallCommand, Constants.NOUPDATEVALUE))
             {
                 softTemp.UnistallCommand = string.Empty;
             }
 
-            if (string.Equals(softTemp.ReleaseId, "noupdatevalue"))
+            if (string.Equals(softTemp.ReleaseId, Constants.NOUPDATEVALUE))
             {
                 softTemp.ReleaseId = string.Empty;
             }
 
-            if (string.Equals(softTemp.SMID, "noupdatevalue"))
+            if (string.Equals(softTemp.SMID, Constants.NOUPDATEVALUE))
             {
                 softTemp.SMID = string.Empty;
             }
 
-            if (string.Equals(softTemp.GUIDx64, "noupdatevalue"))
+            if (string.Equals(softTemp.GUIDx64, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx64 = string.Empty;
             }
 
-            if (string.Equals(softTemp.GUIDx86, "noupdatevalue"))
+            if (string.Equals(softTemp.GUIDx86, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx86 = string.Empty;
             }
@@ -2566,52 +2566,52 @@ namespace ManageMySoftwareBL
             SoftwareInformation[] softInfo = new SoftwareInformation[1];
 
             //in order to hide UI displaying NOUPDATEVALUE
-            if (string.Equals(softTemp.VerificaionPath, "noupdatevalue"))//NOUPDATEVALUE
+            if (string.Equals(softTemp.VerificaionPath, Constants.NOUPDATEVALUE))
             {
                 softTemp.VerificaionPath = string.Empty;
             }
 
-            if (string.Equals(softTemp.InstalledSize, "noupdatevalue"))
+            if (string.Equals(softTemp.InstalledSize, Constants.NOUPDATEVALUE))
             {
                 softTemp.InstalledSize = string.Empty;
             }
 
-            if (string.Equals(softTemp.PathToApplication, "noupdatevalue"))
+            if (string.Equals(softTemp.PathToApplication, Constants.NOUPDATEVALUE))
             {
                 softTemp.PathToApplication = string.Empty;
             }
 
-            if (string.Equals(softTemp.UninstallRebootShutdown, "noupdatevalue"))
+            if (string.Equals(softTemp.UninstallRebootShutdown, Constants.NOUPDATEVALUE))
             {
                 softTemp.UninstallRebootShutdown = string.Empty;
             }
 
-            if (string.Equals(softTemp.Vendor, "noupdatevalue"))
+            if (string.Equals(softTemp.Vendor, Constants.NOUPDATEVALUE))
             {
                 softTemp.Vendor = string.Empty;
             }
 
-            if (string.Equals(softTemp.UnistallCommand, "noupdatevalue"))
+            if (string.Equals(softTemp.UnistallCommand, Constants.NOUPDATEVALUE))
             {
                 softTemp.UnistallCommand = string.Empty;
             }
 
-            if (string.Equals(softTemp.ReleaseId, "noupdatevalue"))
+            if (string.Equals(softTemp.ReleaseId, Constants.NOUPDATEVALUE))
             {
                 softTemp.ReleaseId = string.Empty;
             }
 
-            if (string.Equals(softTemp.SMID, "noupdatevalue"))
+            if (string.Equals(softTemp.SMID, Constants.NOUPDATEVALUE))
             {
                 softTemp.SMID = string.Empty;
             }
 
-            if (string.Equals(softTemp.GUIDx64, "noupdatevalue"))
+            if (string.Equals(softTemp.GUIDx64, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx64 = string.Empty;
             }
 
-            if (string.Equals(softTemp.GUIDx86, "noupdatevalue"))
+            if (string.Equals(softTemp.GUIDx86, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx86 = string.Empty;
             }
@@ -2696,19 +2696,19 @@ namespace ManageMySoftwareBL
                         {
                             softwareInformationFactory.DeleteLocalizationData(temp3.ReleaseId);
 
-                            if (!string.Equals(temp.Name, "noupdatevalue"))
+                            if (!string.Equals(temp.Name, Constants.NOUPDATEVALUE))
                             {
                                 temp3.Name = temp.Name;
                             }
-                            if (!string.Equals(temp.SMID, "noupdatevalue"))//NOUPDATEVALUE
+                            if (!string.Equals(temp.SMID, Constants.NOUPDATEVALUE))
                             {
                                 temp3.SMID = temp.SMID;
                             }
-                            if (!string.Equals(temp.ReleaseId, "noupdatevalue"))//NOUPDATEVALUE
+                            if (!string.Equals(temp.ReleaseId, Constants.NOUPDATEVALUE))
                             {
                                 temp3.ReleaseId = temp.ReleaseId;
                             }
-                            if (!string.Equals(temp.Summary, "noupdatevalue"))
+                            if (!string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
                             {
                                 temp3.Summary = temp.Summary;
                             }
@@ -2718,19 +2718,19 @@ namespace ManageMySoftwareBL
                         else if (!string.IsNullOrEmpty(temp2.ReleaseId) 
                             && string.IsNullOrEmpty(temp3.ReleaseId))
                         {
-                            if (!string.Equals(temp.Name, "noupdatevalue"))
+                            if (!string.Equals(temp.Name, Constants.NOUPDATEVALUE))
                             {
                                 temp2.Name = temp.Name;
                             }
-                            if (!string.Equals(temp.SMID, "noupdatevalue"))//NOUPDATEVALUE
+                            if (!string.Equals(temp.SMID, Constants.NOUPDATEVALUE))
                             {
                                 temp2.SMID = temp.SMID;
                             }
-                            if (!string.Equals(temp.ReleaseId, "noupdatevalue"))//NOUPDATEVALUE
+                            if (!string.Equals(temp.ReleaseId, Constants.NOUPDATEVALUE))
                             {
                                 temp2.ReleaseId = temp.ReleaseId;
                             }
-                            if (!string.Equals(temp.Summary, "noupdatevalue"))
+                            if (!string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
                             {
                                 temp2.Summary = temp.Summary;
                             }
@@ -2738,11 +2738,11 @@ namespace ManageMySoftwareBL
                         }
                         else if (string.IsNullOrEmpty(temp2.ReleaseId))
                         {
-                            if (string.Equals(temp.Name, "noupdatevalue"))
+                            if (string.Equals(temp.Name, Constants.NOUPDATEVALUE))
                             {
                                 temp.Name = string.Empty;
                             }                          
-                            if (string.Equals(temp.Summary, "noupdatevalue"))
+                            if (string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
                             {
                                 temp.Summary = string.Empty;
                             }
@@ -2766,15 +2766,15 @@ namespace ManageMySoftwareBL
                         if (temp != null && !string.IsNullOrEmpty(temp.ReleaseId))
                         {
                             //name category summary icon
-                            if (!string.Equals(temp2.Name, "noupdatevalue"))
+                            if (!string.Equals(temp2.Name, Constants.NOUPDATEVALUE))
                             {
                                 temp.Name = temp2.Name;
                             }
-                            if (!string.Equals(temp2.SMID, "noupdatevalue"))//NOUPDATEVALUE
+                            if (!string.Equals(temp2.SMID, Constants.NOUPDATEVALUE))
                             {
                                 temp.SMID = temp2.SMID;
                             }
-                            if (!string.Equals(temp2.Summary, "noupdatevalue"))
+                            if (!string.Equals(temp2.Summary, Constants.NOUPDATEVALUE))
                             {
                                 temp.Summary = temp2.Summary;
                             }
@@ -2914,12 +2914,12 @@ namespace ManageMySoftwareBL
 
                             if (bSucceed)
                             {
-                                KeepLogUpdatedFile(str, "Success");
+                                KeepLogUpdatedFile(str, Constants.LOG_SUCCESS);
                             }
                             else
                             {
                                 //keep the unsucceed file to avoid reading each time from the file path
-                                KeepLogUpdatedFile(str, "Failed");
+                                KeepLogUpdatedFile(str, Constants.LOG_FAILURE);
                             }
 
                         }
@@ -2950,12 +2950,12 @@ namespace ManageMySoftwareBL
 
                             if (bSucceed)
                             {
-                                KeepLogUpdatedFile(str, "Success");
+                                KeepLogUpdatedFile(str, Constants.LOG_SUCCESS);
                             }
                             else
                             {
                                 //keep the unsucceed file to avoid reading each time from the file path
-                                KeepLogUpdatedFile(str, "Failed");
+                                KeepLogUpdatedFile(str, Constants.LOG_FAILURE);
                             }
 
                         }
@@ -3025,7 +3025,7 @@ namespace ManageMySoftwareBL
         {
             try
             {
-                if (!File.Exists(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + "fdbcee3d-932c-4eeb-b8e3-80854827113b.dat"))
+                if (!File.Exists(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + Constants.LEARN_TABLE_UPDATED))
                 {
                     SoftwareLearnFile[] learnFileArray = null;
 
@@ -3037,7 +3037,7 @@ namespace ManageMySoftwareBL
                         {
                             softwareInformationFactory.InsertSoftwareLearnFileInfo(learnItem);
                         }
-                        File.Create(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + "fdbcee3d-932c-4eeb-b8e3-80854827113b.dat").Dispose();
+                        File.Create(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + Constants.LEARN_TABLE_UPDATED).Dispose();
                     }
                 }
             }

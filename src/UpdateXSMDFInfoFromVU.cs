@@ -40,7 +40,7 @@ namespace ManageMySoftwareBL
         private Utilities _utilities = new Utilities();
 
         private string _strRegionForSMDF = string.Empty;
-        private string _updateLogFilePath = Path.Combine(VCPathManager.VCProgramDataPath, "SMDFStatusLog.xml");
+        private string _updateLogFilePath = Path.Combine(VCPathManager.VCProgramDataPath, Constants.UPDATE_LOG_FILE_NAME);
 
         public event EventHandler OnRefreshUI
         {
@@ -83,7 +83,7 @@ namespace ManageMySoftwareBL
                 }
 
                 string[] strXSMDFFilePath =
-                    Directory.GetFiles(monitoredSMDFDir, "smdf-ep*.xml");
+                    Directory.GetFiles(monitoredSMDFDir, Constants.FILE_MONITER_FILTER);
 
                 foreach (var path in strXSMDFFilePath)
                 {
@@ -121,7 +121,7 @@ namespace ManageMySoftwareBL
                 FileSystemWatcher fileSystemWatcher = new FileSystemWatcher();
                 fileSystemWatcher.Path = monitoredSMDFDir;
                 fileSystemWatcher.NotifyFilter = NotifyFilters.FileName;
-                fileSystemWatcher.Filter = "smdf-ep*.xml";
+                fileSystemWatcher.Filter = Constants.FILE_MONITER_FILTER;
                 fileSystemWatcher.Created += new FileSystemEventHandler(OnSMDFCopied);
                 fileSystemWatcher.EnableRaisingEvents = true;
             }
@@ -185,7 +185,7 @@ namespace ManageMySoftwareBL
                             { IsBackground = true }.Start();
                         }
 
-                        string strDesPath = Path.Combine(VCPathManager.VCProgramDataPath, "SMDF", Path.GetFileName(strTempPath));
+                        string strDesPath = Path.Combine(VCPathManager.VCProgramDataPath, Constants.SMDF_FOLDER, Path.GetFileName(strTempPath));
                         try
                         {
                             File.Copy(strTempPath, strDesPath, true);
@@ -267,11 +267,11 @@ namespace ManageMySoftwareBL
             string strXSMDFDir = string.Empty;
             try
             {
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Sony Corporation\\VAIO Care\\SMDFRelated");
+                RegistryKey regkey = Registry.LocalMachine.OpenSubKey(Constants.SMDF_RELATED_KEY);
 
                 if (null != regkey)
                 {
-                    strXSMDFDir = regkey.GetValue("SMDFFilesDirectory") as string;
+                    strXSMDFDir = regkey.GetValue(Constants.SMDF_RELATED_KEY_NAME) as string;
                     regkey.Close();
                 }
             }
@@ -333,7 +333,7 @@ namespace ManageMySoftwareBL
 
                         if (!isUpdateAtoNoseItem)
                         {
-                            var logStutusString = isDataUpdated ? "Success" : "Failed";
+                            var logStutusString = isDataUpdated ? Constants.LOG_SUCCESS : Constants.LOG_FAILURE;
                             KeepLogUpdatedFile(XSMDFPath, logStutusString);
                         }
                     }
@@ -356,52 +356,52 @@ namespace ManageMySoftwareBL
             SoftwareInformation[] tmpSoftItems = new SoftwareInformation[1];
 
             // if the value is equals "noupdatevalue", we will insert this column is null.
-            if (String.Equals(softTemp.VerificaionPath, "noupdatevalue"))
+            if (String.Equals(softTemp.VerificaionPath, Constants.NOUPDATEVALUE))
             {
                 softTemp.VerificaionPath = String.Empty;
             }
 
-            if (String.Equals(softTemp.InstalledSize, "noupdatevalue"))
+            if (String.Equals(softTemp.InstalledSize, Constants.NOUPDATEVALUE))
             {
                 softTemp.InstalledSize = String.Empty;
             }
 
-            if (String.Equals(softTemp.PathToApplication, "noupdatevalue"))
+            if (String.Equals(softTemp.PathToApplication, Constants.NOUPDATEVALUE))
             {
                 softTemp.PathToApplication = String.Empty;
             }
 
-            if (String.Equals(softTemp.UninstallRebootShutdown, "noupdatevalue"))
+            if (String.Equals(softTemp.UninstallRebootShutdown, Constants.NOUPDATEVALUE))
             {
                 softTemp.UninstallRebootShutdown = String.Empty;
             }
 
-            if (String.Equals(softTemp.Vendor, "noupdatevalue"))
+            if (String.Equals(softTemp.Vendor, Constants.NOUPDATEVALUE))
             {
                 softTemp.Vendor = String.Empty;
             }
 
-            if (String.Equals(softTemp.UnistallCommand, "noupdatevalue"))
+            if (String.Equals(softTemp.UnistallCommand, Constants.NOUPDATEVALUE))
             {
                 softTemp.UnistallCommand = String.Empty;
             }
 
-            if (String.Equals(softTemp.ReleaseId, "noupdatevalue"))
+            if (String.Equals(softTemp.ReleaseId, Constants.NOUPDATEVALUE))
             {
                 softTemp.ReleaseId = String.Empty;
             }
 
-            if (String.Equals(softTemp.SMID, "noupdatevalue"))
+            if (String.Equals(softTemp.SMID, Constants.NOUPDATEVALUE))
             {
                 softTemp.SMID = String.Empty;
             }
 
-            if (String.Equals(softTemp.GUIDx64, "noupdatevalue"))
+            if (String.Equals(softTemp.GUIDx64, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx64 = String.Empty;
             }
 
-            if (String.Equals(softTemp.GUIDx86, "noupdatevalue"))
+            if (String.Equals(softTemp.GUIDx86, Constants.NOUPDATEVALUE))
             {
                 softTemp.GUIDx86 = String.Empty;
             }
@@ -471,7 +471,7 @@ namespace ManageMySoftwareBL
         {
             if (null != softItem && !String.IsNullOrEmpty(softItem.ReleaseID))
             {
-                if (!String.Equals(softItemfromSMDF.HideFromManageList, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.HideFromManageList, Constants.NOUPDATEVALUE))
                 {
                     bool result = softItem.HideForManageList;
                     try
@@ -487,32 +487,32 @@ namespace ManageMySoftwareBL
                     softItem.HideForManageList = result;
                 }
 
-                if (!String.Equals(softItemfromSMDF.InstalledSize, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.InstalledSize, Constants.NOUPDATEVALUE))
                 {
                     softItem.InstalledSize = softItemfromSMDF.InstalledSize;
                 }
 
-                if (!String.Equals(softItemfromSMDF.PathToApplication, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.PathToApplication, Constants.NOUPDATEVALUE))
                 {
                     softItem.PathToApplication = softItemfromSMDF.PathToApplication;
                 }
 
-                if (!String.Equals(softItemfromSMDF.SMID, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.SMID, Constants.NOUPDATEVALUE))
                 {
                     softItem.SMID = softItemfromSMDF.SMID;
                 }
 
-                if (!String.Equals(softItemfromSMDF.GUIDx86, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.GUIDx86, Constants.NOUPDATEVALUE))
                 {
                     softItem.GUIDx86 = softItemfromSMDF.GUIDx86;
                 }
 
-                if (!String.Equals(softItemfromSMDF.GUIDx64, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.GUIDx64, Constants.NOUPDATEVALUE))
                 {
                     softItem.GUIDx64 = softItemfromSMDF.GUIDx64;
                 }
 
-                if (!String.Equals(softItemfromSMDF.Uninstallable, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.Uninstallable, Constants.NOUPDATEVALUE))
                 {
                     bool result = softItem.Uninstallable;
                     try
@@ -528,22 +528,22 @@ namespace ManageMySoftwareBL
                     softItem.Uninstallable = result;
                 }
 
-                if (!String.Equals(softItemfromSMDF.UninstallRebootShutdown, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.UninstallRebootShutdown, Constants.NOUPDATEVALUE))
                 {
                     softItem.UninstallRebootShutdown = softItemfromSMDF.UninstallRebootShutdown;
                 }
 
-                if (!String.Equals(softItemfromSMDF.UnistallCommand, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.UnistallCommand, Constants.NOUPDATEVALUE))
                 {
                     softItem.UninstallAppCommand = softItemfromSMDF.UnistallCommand;
                 }
 
-                if (!String.Equals(softItemfromSMDF.Vendor, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.Vendor, Constants.NOUPDATEVALUE))
                 {
                     softItem.Vendor = softItemfromSMDF.Vendor;
                 }
 
-                if (!String.Equals(softItemfromSMDF.VerificaionPath, "noupdatevalue"))
+                if (!String.Equals(softItemfromSMDF.VerificaionPath, Constants.NOUPDATEVALUE))
                 {
                     softItem.VerificationPath = softItemfromSMDF.VerificaionPath;
                 }
@@ -792,22 +792,22 @@ namespace ManageMySoftwareBL
                         // Delete
                         _softInfoFactory.DeleteLocalizationData(softName.ReleaseId);
                         // update softName (with softinfo)
-                        if (!String.Equals(softinfo.Name, "noupdatevalue"))
+                        if (!String.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                         {
                             softName.Name = softinfo.Name;
                         }
 
-                        if (!String.Equals(softinfo.SMID, "noupdatevalue"))
+                        if (!String.Equals(softinfo.SMID, Constants.NOUPDATEVALUE))
                         {
                             softName.SMID = softinfo.SMID;
                         }
 
-                        if (!String.Equals(softinfo.ReleaseId, "noupdatevalue"))
+                        if (!String.Equals(softinfo.ReleaseId, Constants.NOUPDATEVALUE))
                         {
                             softName.ReleaseId = softinfo.ReleaseId;
                         }
 
-                        if (!String.Equals(softinfo.Summary, "noupdatevalue"))
+                        if (!String.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                         {
                             softName.Summary = softinfo.Summary;
                         }
@@ -817,22 +817,22 @@ namespace ManageMySoftwareBL
                     else if (!String.IsNullOrEmpty(softNameParent.ReleaseId) && String.IsNullOrEmpty(softName.ReleaseId))
                     {
                         // update softNameParent 
-                        if (!String.Equals(softinfo.Name, "noupdatevalue"))
+                        if (!String.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                         {
                             softNameParent.Name = softinfo.Name;
                         }
 
-                        if (!String.Equals(softinfo.SMID, "noupdatevalue"))
+                        if (!String.Equals(softinfo.SMID, Constants.NOUPDATEVALUE))
                         {
                             softNameParent.SMID = softinfo.SMID;
                         }
 
-                        if (!String.Equals(softinfo.ReleaseId, "noupdatevalue"))
+                        if (!String.Equals(softinfo.ReleaseId, Constants.NOUPDATEVALUE))
                         {
                             softNameParent.ReleaseId = softinfo.ReleaseId;
                         }
 
-                        if (!String.Equals(softinfo.Summary, "noupdatevalue"))
+                        if (!String.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                         {
                             softNameParent.Summary = softinfo.Summary;
                         }
@@ -840,12 +840,12 @@ namespace ManageMySoftwareBL
                     }
                     else if (String.IsNullOrEmpty(softNameParent.ReleaseId))
                     {
-                        if (String.Equals(softinfo.Name, "noupdatevalue"))
+                        if (String.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                         {
                             softinfo.Name = String.Empty;
                         }
 
-                        if (String.Equals(softinfo.Summary, "noupdatevalue"))
+                        if (String.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                         {
                             softinfo.Summary = String.Empty;
                         }

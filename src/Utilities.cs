@@ -678,7 +678,7 @@ namespace ManageMySoftwareBL
 
                             if (ret == 0 || ret == 1)
                             {
-                                _commonFunc.SetRegistryValue("MMSContinueToInstall", smid);
+                                _commonFunc.SetRegistryValue(Constants.MMS_CONTINUETOINSTALL, smid);
                             }
                         }
 
@@ -719,7 +719,7 @@ namespace ManageMySoftwareBL
                             ret = _commonFunc.ExecuteWinSchtasksExeWithExitCode(args);
                             if (ret == 1 || ret == 0)
                             {
-                                _commonFunc.SetRegistryValue("NeedRebootOrShutDown", flag.ToString());
+                                _commonFunc.SetRegistryValue(Constants.NEEDRESTARTORSHOTDOWN, flag.ToString());
                             }
                         }
 
@@ -742,8 +742,8 @@ namespace ManageMySoftwareBL
                 string args = "/Delete /TN \"Sony Corporation\\VAIO Care\\MMSInstall\" /F";
                 if (_commonFunc != null)
                 {
-                    _commonFunc.DeleteRegistryValue("MMSContinueToInstall");
-                    _commonFunc.DeleteRegistryValue("NeedRebootOrShutDown");
+                    _commonFunc.DeleteRegistryValue(Constants.MMS_CONTINUETOINSTALL);
+                    _commonFunc.DeleteRegistryValue(Constants.NEEDRESTARTORSHOTDOWN);
 
                     _commonFunc.ExecuteWinSchtasksExe(args);
                 }

@@ -333,16 +333,16 @@ namespace ManageMySoftwareBL.Wcf
         /// </summary>
         private void ClearRegistry()
         {
-            _strRebootShutdown = VCCommonFunc.GetRegistryValue("NeedRebootOrShutDown");
-            _strConinueInstall = VCCommonFunc.GetRegistryValue("MMSContinueToInstall");
+            _strRebootShutdown = VCCommonFunc.GetRegistryValue(Constants.NEEDRESTARTORSHOTDOWN);
+            _strConinueInstall = VCCommonFunc.GetRegistryValue(Constants.MMS_CONTINUETOINSTALL);
 
             if (!string.IsNullOrEmpty(_strRebootShutdown))
             {
-                VCCommonFunc.DeleteRegistryValue("NeedRebootOrShutDown");
+                VCCommonFunc.DeleteRegistryValue(Constants.NEEDRESTARTORSHOTDOWN);
             }
             if (!string.IsNullOrEmpty(_strConinueInstall))
             {
-                VCCommonFunc.DeleteRegistryValue("MMSContinueToInstall");
+                VCCommonFunc.DeleteRegistryValue(Constants.MMS_CONTINUETOINSTALL);
             }
         }
 
@@ -609,7 +609,7 @@ namespace ManageMySoftwareBL.Wcf
         {
             if (_localizationService != null)
             {
-                object returnValue = _localizationService.GetLocalizedResource<Object>("ManageMySoftwareBL", key)
+                object returnValue = _localizationService.GetLocalizedResource<Object>(Constants.PLUGIN_NAME, key)
                     ?? string.Format("[{0}]", key);
                 return returnValue.ToString();
             }
@@ -626,7 +626,7 @@ namespace ManageMySoftwareBL.Wcf
             {
                 if (!string.IsNullOrEmpty(key))
                 {
-                    string strToolTipText = _localizationService.GetLocalizedResource<string>("ManageMySoftwareBL", key);
+                    string strToolTipText = _localizationService.GetLocalizedResource<string>(Constants.PLUGIN_NAME, key);
                     if (!strToolTipText.Contains("[") && !strToolTipText.Contains("]"))
                     {
                         // set tool tip text
