@@ -60,8 +60,8 @@ namespace ManageMySoftwareBL
                     logdoc.Standalone = true;
                     logdoc.Tag = "SoftwareManagementDataLogFile";
                     logdoc.AddAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
-                    XMLWrapper Log = logdoc.NewChild("Header", string.Empty);
-                    Log.NewChild("Timestamp", DateTime.UtcNow.ToUniversalTime().ToString());
+                    XMLWrapper header = logdoc.NewChild("Header", string.Empty);
+                    header.NewChild("Timestamp", DateTime.UtcNow.ToUniversalTime().ToString());
                     logdoc.SaveXml(UpdateLogFilePath);
                 }
             }

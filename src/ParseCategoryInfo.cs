@@ -49,14 +49,14 @@ namespace ManageMySoftwareBL
                 {
                     if (categoryItemUnit == null)
                         break;
-                    bool bl = false;
-                    var _CategoryID = categoryItemUnit.GetChildContent("CategoryId", ref bl);
-                    var _MainCategoryID = categoryItemUnit.GetChildContent("MainCategoryId", ref bl);
+                    bool found = false;
+                    var categoryID = categoryItemUnit.GetChildContent("CategoryId", ref found);
+                    var mainCategoryID = categoryItemUnit.GetChildContent("MainCategoryId", ref found);
                     SoftwareCategory sc = new SoftwareCategory
                     {
                         SMID = smid,
-                        CategoryID = _CategoryID,
-                        MainCategoryID = _MainCategoryID
+                        CategoryID = categoryID,
+                        MainCategoryID = mainCategoryID
                     };
                     softwareCategorylist.Add(sc);
                 }

@@ -343,9 +343,9 @@ namespace ManageMySoftwareBL
 
                                     bool is64Bits = true;
                                     bool is32Bits = true;
-                                    string strWorkDIRAppx86 = childRoot.GetChildAttriValueByAttributesOne(PATHTOAPPLICATION, WORKINGDIR);
-                                    string strArgx86 = childRoot.GetChildAttriValueByAttributesOne(PATHTOAPPLICATION, ARGS);
-                                    string strAppx86 = childRoot.GetChildContent(PATHTOAPPLICATION, ref isSucess);
+                                    string strWorkDIRApp = childRoot.GetChildAttriValueByAttributesOne(PATHTOAPPLICATION, WORKINGDIR);
+                                    string strArgApp = childRoot.GetChildAttriValueByAttributesOne(PATHTOAPPLICATION, ARGS);
+                                    string strApp = childRoot.GetChildContent(PATHTOAPPLICATION, ref isSucess);
 
                                     string strWorkDIRAppx86Byos = childRoot.GetChildAttriValueByDeffAttributes(PATHTOAPPLICATION, TYPE, STR_X86, WORKINGDIR);
                                     string strArgx86Byos = childRoot.GetChildAttriValueByDeffAttributes(PATHTOAPPLICATION, TYPE, STR_X86, ARGS);
@@ -393,27 +393,27 @@ namespace ManageMySoftwareBL
                                         }
                                         else
                                         {
-                                            strPathToApplication = GetUninstallPath(strWorkDIRAppx86, strArgx86, strAppx86);
+                                            strPathToApplication = GetUninstallPath(strWorkDIRApp, strArgApp, strApp);
                                         }
                                     }
                                     // get Uninstall Command x86 and x64
-                                    string stringArguCommand_x64Byos = childRoot.GetChildContent(UNISTALLCOMMAND, ref isSucess);
-                                    string stringArgWorkDIR_x64Byos = childRoot.GetChildAttriValueByAttributesOne(UNISTALLCOMMAND, WORKINGDIR);
-                                    string stringArgNum_x64Byos = childRoot.GetChildAttriValueByAttributesOne(UNISTALLCOMMAND, ARGS);
+                                    string stringArguCommand = childRoot.GetChildContent(UNISTALLCOMMAND, ref isSucess);
+                                    string stringArgWorkDIR = childRoot.GetChildAttriValueByAttributesOne(UNISTALLCOMMAND, WORKINGDIR);
+                                    string stringArgNum = childRoot.GetChildAttriValueByAttributesOne(UNISTALLCOMMAND, ARGS);
 
                                     string stringArgWorkDIR_x86Byos = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X86, WORKINGDIR);
                                     string stringArguContent_x86Byos = childRoot.GetChildContentsByAttribute(UNISTALLCOMMAND, TYPE, STR_X86, ref is32Bits);
                                     string stringArgNum_x86Byos = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X86, ARGS);
 
-                                    string stringArgWorkDIR_x64 = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X64, WORKINGDIR);
-                                    string stringArguContent_x64 = childRoot.GetChildContentsByAttribute(UNISTALLCOMMAND, TYPE, STR_X64, ref is64Bits);
-                                    string stringArgNum_x64 = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X64, ARGS);
+                                    string stringArgWorkDIR_x64Byos = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X64, WORKINGDIR);
+                                    string stringArguContent_x64Byos = childRoot.GetChildContentsByAttribute(UNISTALLCOMMAND, TYPE, STR_X64, ref is64Bits);
+                                    string stringArgNum_x64Byos = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X64, ARGS);
 
                                     string stringArgsUninstall_x86 = string.Empty;
                                     string stringArgsUninstall_x64 = string.Empty;
 
                                     stringArgsUninstall_x86 = GetUninstallPath(stringArgWorkDIR_x86Byos, stringArgNum_x86Byos, stringArguContent_x86Byos);
-                                    stringArgsUninstall_x64 = GetUninstallPath(stringArgWorkDIR_x64, stringArgNum_x64, stringArguContent_x64);
+                                    stringArgsUninstall_x64 = GetUninstallPath(stringArgWorkDIR_x64Byos, stringArgNum_x64Byos, stringArguContent_x64Byos);
 
                                     if (!string.IsNullOrEmpty(stringArgsUninstall_x64) && !string.IsNullOrEmpty(stringArgsUninstall_x86))
                                     {
@@ -450,7 +450,7 @@ namespace ManageMySoftwareBL
                                         }
                                         else
                                         {
-                                            strUninstallCommand = GetUninstallPath(stringArgWorkDIR_x64Byos, stringArgNum_x64Byos, stringArguCommand_x64Byos);
+                                            strUninstallCommand = GetUninstallPath(stringArgWorkDIR, stringArgNum, stringArguCommand);
                                         }
                                     }
 

@@ -733,9 +733,9 @@ namespace ManageMySoftwareBL
 
                 // ShowLearn value   
                 bool bCheckOS = false;
-                Version _OSversion = System.Environment.OSVersion.Version;
+                Version osVersion = System.Environment.OSVersion.Version;
                 Version version = new Version("6.2");
-                if (_OSversion < version)
+                if (osVersion < version)
                 {
                     bCheckOS = true;
                 }
@@ -2674,119 +2674,119 @@ namespace ManageMySoftwareBL
                 if (bUpdateXSMDF)
                 {
                     SoftwareInformation itemOriginal;
-                    SoftwareNameSummary temp2;
-                    SoftwareNameSummary temp3;
-                    foreach (SoftwareNameSummary temp in softwareLocalInfo)
+                    SoftwareNameSummary softNameParent;
+                    SoftwareNameSummary softName;
+                    foreach (SoftwareNameSummary softinfo in softwareLocalInfo)
                     {
-                        itemOriginal = softwareInformationFactory.GetsoftwareByReleaseID(temp.ReleaseId);
+                        itemOriginal = softwareInformationFactory.GetsoftwareByReleaseID(softinfo.ReleaseId);
 
                         //need to modify for the release type
-                        temp2 = softwareInformationFactory.GetSoftwareNameSummary(
+                        softNameParent = softwareInformationFactory.GetSoftwareNameSummary(
                                itemOriginal.OriginalReleaseID,
-                               temp.Language,
+                               softinfo.Language,
                                this._strRegionForSMDF);
 
-                        temp3 = softwareInformationFactory.GetSustainingSoftwareNameSummary(
+                        softName = softwareInformationFactory.GetSustainingSoftwareNameSummary(
                                itemOriginal.SMID,
                                itemOriginal.OriginalReleaseID,
-                               temp.Language,
+                               softinfo.Language,
                                this._strRegionForSMDF);
-                        if (!string.IsNullOrEmpty(temp2.ReleaseId)
-                            && !string.IsNullOrEmpty(temp3.ReleaseId))
+                        if (!string.IsNullOrEmpty(softNameParent.ReleaseId)
+                            && !string.IsNullOrEmpty(softName.ReleaseId))
                         {
-                            softwareInformationFactory.DeleteLocalizationData(temp3.ReleaseId);
+                            softwareInformationFactory.DeleteLocalizationData(softName.ReleaseId);
 
-                            if (!string.Equals(temp.Name, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                             {
-                                temp3.Name = temp.Name;
+                                softName.Name = softinfo.Name;
                             }
-                            if (!string.Equals(temp.SMID, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.SMID, Constants.NOUPDATEVALUE))
                             {
-                                temp3.SMID = temp.SMID;
+                                softName.SMID = softinfo.SMID;
                             }
-                            if (!string.Equals(temp.ReleaseId, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.ReleaseId, Constants.NOUPDATEVALUE))
                             {
-                                temp3.ReleaseId = temp.ReleaseId;
+                                softName.ReleaseId = softinfo.ReleaseId;
                             }
-                            if (!string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                             {
-                                temp3.Summary = temp.Summary;
+                                softName.Summary = softinfo.Summary;
                             }
 
-                            softwareInformationFactory.InsertLocalization(temp3);
+                            softwareInformationFactory.InsertLocalization(softName);
                         }
-                        else if (!string.IsNullOrEmpty(temp2.ReleaseId) 
-                            && string.IsNullOrEmpty(temp3.ReleaseId))
+                        else if (!string.IsNullOrEmpty(softNameParent.ReleaseId) 
+                            && string.IsNullOrEmpty(softName.ReleaseId))
                         {
-                            if (!string.Equals(temp.Name, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                             {
-                                temp2.Name = temp.Name;
+                                softNameParent.Name = softinfo.Name;
                             }
-                            if (!string.Equals(temp.SMID, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.SMID, Constants.NOUPDATEVALUE))
                             {
-                                temp2.SMID = temp.SMID;
+                                softNameParent.SMID = softinfo.SMID;
                             }
-                            if (!string.Equals(temp.ReleaseId, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.ReleaseId, Constants.NOUPDATEVALUE))
                             {
-                                temp2.ReleaseId = temp.ReleaseId;
+                                softNameParent.ReleaseId = softinfo.ReleaseId;
                             }
-                            if (!string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                             {
-                                temp2.Summary = temp.Summary;
+                                softNameParent.Summary = softinfo.Summary;
                             }
-                            softwareInformationFactory.InsertLocalization(temp2);
+                            softwareInformationFactory.InsertLocalization(softNameParent);
                         }
-                        else if (string.IsNullOrEmpty(temp2.ReleaseId))
+                        else if (string.IsNullOrEmpty(softNameParent.ReleaseId))
                         {
-                            if (string.Equals(temp.Name, Constants.NOUPDATEVALUE))
+                            if (string.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                             {
-                                temp.Name = string.Empty;
+                                softinfo.Name = string.Empty;
                             }                          
-                            if (string.Equals(temp.Summary, Constants.NOUPDATEVALUE))
+                            if (string.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                             {
-                                temp.Summary = string.Empty;
+                                softinfo.Summary = string.Empty;
                             }
 
-                            softwareInformationFactory.InsertLocalization(temp);
+                            softwareInformationFactory.InsertLocalization(softinfo);
                         }
 
                     }
                 }
                 else
                 {
-                    SoftwareNameSummary temp;
+                    SoftwareNameSummary softName;
                     string strType;
-                    foreach (SoftwareNameSummary temp2 in softwareLocalInfo)
+                    foreach (SoftwareNameSummary softinfo in softwareLocalInfo)
                     {
-                        temp = softwareInformationFactory.GetSoftwareNameSummary(
-                                temp2.ReleaseId,
-                                temp2.Language,
+                        softName = softwareInformationFactory.GetSoftwareNameSummary(
+                                softinfo.ReleaseId,
+                                softinfo.Language,
                                 this._strRegionForSMDF);
                         
-                        if (temp != null && !string.IsNullOrEmpty(temp.ReleaseId))
+                        if (softName != null && !string.IsNullOrEmpty(softName.ReleaseId))
                         {
                             //name category summary icon
-                            if (!string.Equals(temp2.Name, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Name, Constants.NOUPDATEVALUE))
                             {
-                                temp.Name = temp2.Name;
+                                softName.Name = softinfo.Name;
                             }
-                            if (!string.Equals(temp2.SMID, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.SMID, Constants.NOUPDATEVALUE))
                             {
-                                temp.SMID = temp2.SMID;
+                                softName.SMID = softinfo.SMID;
                             }
-                            if (!string.Equals(temp2.Summary, Constants.NOUPDATEVALUE))
+                            if (!string.Equals(softinfo.Summary, Constants.NOUPDATEVALUE))
                             {
-                                temp.Summary = temp2.Summary;
+                                softName.Summary = softinfo.Summary;
                             }
-                            softwareInformationFactory.UpdateLocationDataTable(temp);
+                            softwareInformationFactory.UpdateLocationDataTable(softName);
                         }
-                        else if (temp != null && string.IsNullOrEmpty(temp.ReleaseId))
+                        else if (softName != null && string.IsNullOrEmpty(softName.ReleaseId))
                         {
-                            strType = softwareInformationFactory.GetValueFromTableByReleaseId(temp2.ReleaseId, "ReleaseType");
+                            strType = softwareInformationFactory.GetValueFromTableByReleaseId(softinfo.ReleaseId, "ReleaseType");
                             if (!string.IsNullOrEmpty(strType)
                                 && string.Equals(strType.ToLowerInvariant(), "independent"))
                             {                               
-                                softwareInformationFactory.InsertLocalization(temp2);
+                                softwareInformationFactory.InsertLocalization(softinfo);
                             }
                         }
                     }
@@ -2805,21 +2805,21 @@ namespace ManageMySoftwareBL
             if (softwareCategoryInfo != null)
             {
                 // delete first before inserting only when sustaining patch
-                foreach (VAIOCare.Utilities.VCUtilities.SoftwareCategory temp in softwareCategoryInfo)
+                foreach (VAIOCare.Utilities.VCUtilities.SoftwareCategory category in softwareCategoryInfo)
                 {
                     // For the same SMID delete all
-                    SoftwareCategory temp2 = softwareInformationFactory.GetSoftwareCategory(temp.SMID);
-                    if (temp2 != null && !string.IsNullOrEmpty(temp2.SMID))
+                    SoftwareCategory tempCategory = softwareInformationFactory.GetSoftwareCategory(category.SMID);
+                    if (tempCategory != null && !string.IsNullOrEmpty(tempCategory.SMID))
                     {
-                        softwareInformationFactory.DeleteCategoryInfo(temp2.SMID);
+                        softwareInformationFactory.DeleteCategoryInfo(tempCategory.SMID);
                     }
                 }
 
-                foreach (VAIOCare.Utilities.VCUtilities.SoftwareCategory temp in softwareCategoryInfo)
+                foreach (VAIOCare.Utilities.VCUtilities.SoftwareCategory category in softwareCategoryInfo)
                 {
-                    if (!string.IsNullOrEmpty(temp.SMID))
+                    if (!string.IsNullOrEmpty(category.SMID))
                     {
-                        softwareInformationFactory.InsertCategoryInfo(temp);
+                        softwareInformationFactory.InsertCategoryInfo(category);
                     }
                 }
 
@@ -2891,12 +2891,12 @@ namespace ManageMySoftwareBL
                     ParseCategoryInfo categoryInfo = new ParseCategoryInfo();
 
                     //smdf files
-                    string[] strPath = GetSMDFFileList(UpdateSMDFPATH, "smdf-modification");
-                    strPath = SortFileList(strPath);
-                    if (strPath != null)
+                    string[] strSMDFPath = GetSMDFFileList(UpdateSMDFPATH, "smdf-modification");
+                    strSMDFPath = SortFileList(strSMDFPath);
+                    if (strSMDFPath != null)
                     {
                         bool bSucceed = false;
-                        foreach (string str in strPath)
+                        foreach (string str in strSMDFPath)
                         {
                             bSucceed = false;
                             SoftwareInformationSMDF[] softInforArray = smdf.ParseSMDFXML(str, ref smdfInforVersion, ref softNameSummaryArray);
@@ -2927,12 +2927,12 @@ namespace ManageMySoftwareBL
 
                     //xsmdf files
 
-                    string[] strPath2 = GetXSMDFFileList(UpdateSMDFPATH);
-                    strPath2 = SortFileList(strPath2);
-                    if (strPath2 != null)
+                    string[] strXSMDFPath = GetXSMDFFileList(UpdateSMDFPATH);
+                    strXSMDFPath = SortFileList(strXSMDFPath);
+                    if (strXSMDFPath != null)
                     {
                         bool bSucceed = false;
-                        foreach (string str in strPath2)
+                        foreach (string str in strXSMDFPath)
                         {
                             bSucceed = false;
                             SoftwareInformationSMDF[] softInforArray = smdf.ParseSMDFXML(str, ref smdfInforVersion, ref softNameSummaryArray);

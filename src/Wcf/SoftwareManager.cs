@@ -791,14 +791,14 @@ namespace ManageMySoftwareBL.Wcf
                 !string.Equals(software.ReleaseID, software.OriginalReleaseID))
             {
                 _logger.Log("UpdateAfterInstall two items", Category.Info, Priority.Medium);
-                SoftwareInformation orandianinfo = softwareInformationFactory.GetsoftwareByReleaseID(softwareItem.OriginalReleaseId);
-                orandianinfo.UpdateFlag = true;
+                SoftwareInformation originalSoftware = softwareInformationFactory.GetsoftwareByReleaseID(softwareItem.OriginalReleaseId);
+                originalSoftware.UpdateFlag = true;
 
                 software.Version = software.OriginalVersion = software.VersionCheckAfterInstallation;
                 software.InstallOn = string.Format("{0:D2}/{1:D2}/{2:D4}", DateTime.Today.Month,
                 DateTime.Today.Day, DateTime.Today.Year);
 
-                softwareInformationFactory.UpdateTable(orandianinfo);
+                softwareInformationFactory.UpdateTable(originalSoftware);
                 software.UpdateFlag = false;
                 softwareInformationFactory.UpdateTable(software);
             }
@@ -825,14 +825,14 @@ namespace ManageMySoftwareBL.Wcf
                !string.Equals(software.ReleaseID, software.OriginalReleaseID))
             {
                 _logger.Log("UpdateAfterRestore two items", Category.Info, Priority.Medium);
-                SoftwareInformation orandianinfo = softwareInformationFactory.GetsoftwareByReleaseID(softwareItem.OriginalReleaseId);
-                orandianinfo.UpdateFlag = true;
+                SoftwareInformation originalSoftware = softwareInformationFactory.GetsoftwareByReleaseID(softwareItem.OriginalReleaseId);
+                originalSoftware.UpdateFlag = true;
 
                 software.InstallOn = string.Format("{0:D2}/{1:D2}/{2:D4}", DateTime.Today.Month,
                 DateTime.Today.Day, DateTime.Today.Year);
                 software.Version = software.OriginalVersion = software.VersionCheckAfterInstallation;
 
-                softwareInformationFactory.UpdateTable(orandianinfo);
+                softwareInformationFactory.UpdateTable(originalSoftware);
                 software.UpdateFlag = false;
                 softwareInformationFactory.UpdateTable(software);
             }
@@ -1275,30 +1275,30 @@ namespace ManageMySoftwareBL.Wcf
                 _logger.Log("LaunchProgram CopyFilesToTemp11", Category.Info, Priority.High);
                 Directory.CreateDirectory(strDestDirectory);
 
-                string[] deskAllDir = Directory.GetDirectories(strOriginalDirectory);
+                string[] sourceAllDir = Directory.GetDirectories(strOriginalDirectory);
                 _logger.Log("LaunchProgram CopyFilesToTemp22", Category.Info, Priority.High);
 
-                string[] deskAllFiles = Directory.GetFiles(strOriginalDirectory);
+                string[] sourceAllFiles = Directory.GetFiles(strOriginalDirectory);
                 _logger.Log("LaunchProgram CopyFilesToTemp33", Category.Info, Priority.High);
 
-                if (deskAllFiles.Length != 0)
+                if (sourceAllFiles.Length != 0)
                 {
-                    for (int i = 0; i < deskAllFiles.Length; i++)
+                    for (int i = 0; i < sourceAllFiles.Length; i++)
                     {
-                        File.Copy(Path.Combine(strOriginalDirectory, Path.GetFileName(deskAllFiles[i])), Path.Combine(strDestDirectory, Path.GetFileName(deskAllFiles[i])), true);
-                        _logger.Log(deskAllFiles[i].ToString(), Category.Info, Priority.High);
+                        File.Copy(Path.Combine(strOriginalDirectory, Path.GetFileName(sourceAllFiles[i])), Path.Combine(strDestDirectory, Path.GetFileName(sourceAllFiles[i])), true);
+                        _logger.Log(sourceAllFiles[i].ToString(), Category.Info, Priority.High);
                     }
                 }
 
                 _logger.Log("LaunchProgram CopyFilesToTemp44", Category.Info, Priority.High);
 
-                if (deskAllDir.Length != 0)
+                if (sourceAllDir.Length != 0)
                 {
                     _logger.Log("LaunchProgram CopyFilesToTemp55", Category.Info, Priority.High);
-                    for (int i = 0; i < deskAllDir.Length; i++)
+                    for (int i = 0; i < sourceAllDir.Length; i++)
                     {
-                        Directory.CreateDirectory(Path.Combine(strDestDirectory, Path.GetFileName(deskAllDir[i])));
-                        CopyFilesToTemp(Path.Combine(strOriginalDirectory, Path.GetFileName(deskAllDir[i])), Path.Combine(strDestDirectory, Path.GetFileName(deskAllDir[i])));
+                        Directory.CreateDirectory(Path.Combine(strDestDirectory, Path.GetFileName(sourceAllDir[i])));
+                        CopyFilesToTemp(Path.Combine(strOriginalDirectory, Path.GetFileName(sourceAllDir[i])), Path.Combine(strDestDirectory, Path.GetFileName(sourceAllDir[i])));
                     }
                 }
                 else
