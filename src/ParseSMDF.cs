@@ -130,7 +130,7 @@ namespace ManageMySoftwareBL
         public SoftwareInformationSMDF[] ParseSMDFXML(string xmlPath, ref VersionSMDFFileInformation versionSMDF, ref SoftwareNameSummary[] softwareLocalArray)
         {
             int numberSmdfVersion = 0;
-            string strSmdfVersion = string.Empty; ;
+            string strSmdfVersion = string.Empty;
             if (!string.IsNullOrEmpty(xmlPath))
             {
                 XMLWrapper parser = new XMLWrapper();
@@ -142,8 +142,7 @@ namespace ManageMySoftwareBL
                         strSmdfVersion = childRoot.GetChildContent(SMDFFORMATVERSION);
                         if (strSmdfVersion.Length >= 3)
                         {
-                            char c = strSmdfVersion[0];
-                            int.TryParse(c.ToString() + strSmdfVersion[2].ToString(), out numberSmdfVersion);
+                            int.TryParse(strSmdfVersion[0].ToString() + strSmdfVersion[2].ToString(), out numberSmdfVersion);
                         }
                         else
                         {
@@ -153,8 +152,7 @@ namespace ManageMySoftwareBL
                 }
             }
 
-            var resultSoftwareInformationSMDF = numberSmdfVersion > SMDFFILESTARTVERSION && numberSmdfVersion < SMDFFILEVERSION2 ? ParseSMDFXMLVersion1(xmlPath, ref versionSMDF, ref softwareLocalArray) : numberSmdfVersion >= SMDFFILEVERSION2 ? ParseSMDFXMLVersion2(xmlPath, ref versionSMDF, ref softwareLocalArray) : new SoftwareInformationSMDF[0];
-            return resultSoftwareInformationSMDF; 
+            return numberSmdfVersion > SMDFFILESTARTVERSION && numberSmdfVersion < SMDFFILEVERSION2 ? ParseSMDFXMLVersion1(xmlPath, ref versionSMDF, ref softwareLocalArray) : numberSmdfVersion >= SMDFFILEVERSION2 ? ParseSMDFXMLVersion2(xmlPath, ref versionSMDF, ref softwareLocalArray) : new SoftwareInformationSMDF[0];
         }
 
         /// <summary>
@@ -409,11 +407,8 @@ namespace ManageMySoftwareBL
                                     string stringArguContent_x64Byos = childRoot.GetChildContentsByAttribute(UNISTALLCOMMAND, TYPE, STR_X64, ref is64Bits);
                                     string stringArgNum_x64Byos = childRoot.GetChildAttriValueByDeffAttributes(UNISTALLCOMMAND, TYPE, STR_X64, ARGS);
 
-                                    string stringArgsUninstall_x86 = string.Empty;
-                                    string stringArgsUninstall_x64 = string.Empty;
-
-                                    stringArgsUninstall_x86 = GetUninstallPath(stringArgWorkDIR_x86Byos, stringArgNum_x86Byos, stringArguContent_x86Byos);
-                                    stringArgsUninstall_x64 = GetUninstallPath(stringArgWorkDIR_x64Byos, stringArgNum_x64Byos, stringArguContent_x64Byos);
+                                    string stringArgsUninstall_x86 = GetUninstallPath(stringArgWorkDIR_x86Byos, stringArgNum_x86Byos, stringArguContent_x86Byos);
+                                    string stringArgsUninstall_x64 = GetUninstallPath(stringArgWorkDIR_x64Byos, stringArgNum_x64Byos, stringArguContent_x64Byos);
 
                                     if (!string.IsNullOrEmpty(stringArgsUninstall_x64) && !string.IsNullOrEmpty(stringArgsUninstall_x86))
                                     {

@@ -376,9 +376,6 @@ namespace ManageMySoftwareBL
 
 		public void UninstallSoftwareItem(ref SoftwareItem softwareItem, Action<bool> onUninstallComplete)
 		{
-			// in case it's needed
-			string strInstaller = string.Empty;
-
             try
             {
                 _softwareItemUninstall = softwareItem;
@@ -402,11 +399,10 @@ namespace ManageMySoftwareBL
                     string strUninstaller = string.Empty;
                     string strUninsallParameter = string.Empty;
 
-                    string[] strParAll = new string[2];
-                    strParAll = ParseUninstallCommand(softwareItem.UninstallAppCommand);
+                    string[] strParAll = ParseUninstallCommand(softwareItem.UninstallAppCommand);
                     strUninstaller = strParAll[0];
                     strUninsallParameter = strParAll[1];
-                    _logger.Log( (!(strUninstaller == null)).ToString() + " " + strUninstaller, Category.Info, Priority.High);
+                    _logger.Log( (strUninstaller != null).ToString() + " " + strUninstaller, Category.Info, Priority.High);
 
                     var localSoftwareItem = softwareItem;
                     Thread uninstallThread = new Thread(
@@ -497,7 +493,7 @@ namespace ManageMySoftwareBL
                string strUninstaller = string.Empty;
                 string strUninsallParameter = string.Empty;
 
-                string[] strParAll = new string[2];
+                string[] strParAll;
 
                 if (!(softwareItem.PartType == "Module" && softwareItem.ModuleType == "Driver Module"))
                 {
@@ -1167,8 +1163,6 @@ namespace ManageMySoftwareBL
              _logger.Log("ParseUninstallCommand", Category.Info, Priority.Medium);
 			if (Software != null)
 			{
-				SoftwareItem itemInstalled = new SoftwareItem();
-
 				foreach (SoftwareItem item in Software)
 				{
 					if (item.Name.Equals(_softwareItemInstall.Name) && 
@@ -1278,8 +1272,6 @@ namespace ManageMySoftwareBL
                     _logger.Log("restore install finish", Category.Info, Priority.Medium);
 					if (Software != null)
 					{
-						SoftwareItem itemInstalled = new SoftwareItem();
-
 						foreach (SoftwareItem item in Software)
 						{
 							if (item.Name.Equals(_softwareItemRestore.Name) &&
@@ -1346,8 +1338,6 @@ namespace ManageMySoftwareBL
 				{
                     RestartOrShutDown = softwareItem.InstallShutDown ? RestartShutDown.Shutdown : RestartShutDown.Restart
 				};
-				bool bShutDown = softwareItem.InstallShutDown ;
-
 				OnNotifyShutdownRestartedNeededEvent(this, args);
 			}
 		}
@@ -1360,8 +1350,6 @@ namespace ManageMySoftwareBL
 				{
 					RestartOrShutDown = softwareItem.UninstallShutdown ? RestartShutDown.Shutdown : RestartShutDown.Restart
 				};
-				bool bShutDown = softwareItem.UninstallShutdown;
-
 				OnNotifyShutdownRestartedNeededEvent(this, args);
 			}
 		}
@@ -1596,7 +1584,7 @@ namespace ManageMySoftwareBL
         private bool IsInVCAdminProcess()
         {
             bool bRet = false;
-            string strProcessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName.ToString();
+            string strProcessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
 
             if (strProcessName == "VCAdmin" || IsHasAdminPriviledge())
             {
@@ -1946,7 +1934,6 @@ namespace ManageMySoftwareBL
         {
             string strReleaseId = string.Empty;
 
-            XMLWrapper xmlWrapper = new XMLWrapper();
             if (File.Exists(strPath))
             {
                 //start read the xsmdf information
@@ -2030,7 +2017,6 @@ namespace ManageMySoftwareBL
         {
             string strReleaseId = string.Empty;
 
-            XMLWrapper xmlWrapper = new XMLWrapper();
             if (File.Exists(strPath))
             {
                 //start read the xsmdf information
@@ -2187,8 +2173,7 @@ namespace ManageMySoftwareBL
                 }
 
                 string[] strPath = Directory.GetFiles(strDirectory);
-                List<string> updatedFileList = new List<string>();
-                updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
+                List<string> updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
                 if (strPath != null && strPath.Length > 0)
                 {
                     foreach (string strTemp in strPath)
@@ -2220,10 +2205,8 @@ namespace ManageMySoftwareBL
                 }
 
                 string[] strPath = Directory.GetFiles(strDirectory);
-                List<string> updatedFileList = new List<string>();
-                List<string> ato_noseFileList = new List<string>();
-                updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
-                ato_noseFileList = softwareInformationFactory.GetSMDFALLUpdateRecorder();
+                List<string> updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
+                List<string> ato_noseFileList = softwareInformationFactory.GetSMDFALLUpdateRecorder();
                 if (strPath != null && strPath.Length > 0)
                 {
                     foreach (string strTemp in strPath)
@@ -2841,8 +2824,7 @@ namespace ManageMySoftwareBL
             bool bRet = false;
             try
             {
-                List<string> updatedFileList = new List<string>();
-                updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
+                List<string> updatedFileList = GetSucceedUpdatedFileNameList(UpdateLogFilePath);
                 string strFileName = System.IO.Path.GetFileName(strFilePath);
                 if (!updatedFileList.Contains(strFileName))
                 {
@@ -3027,9 +3009,7 @@ namespace ManageMySoftwareBL
             {
                 if (!File.Exists(VAIOCare.Utilities.VCUtilities.VCPathManager.VCProgramDataPath + Constants.LEARN_TABLE_UPDATED))
                 {
-                    SoftwareLearnFile[] learnFileArray = null;
-
-                    learnFileArray = GetSoftwareLearnFileInfo();
+                    SoftwareLearnFile[] learnFileArray = GetSoftwareLearnFileInfo();
 
                     if (learnFileArray != null && learnFileArray.Length > 0)
                     {
@@ -3133,8 +3113,6 @@ namespace ManageMySoftwareBL
                     if (string.IsNullOrEmpty(item.InstallOn)
                         && string.Equals(item.ReleaseType, "Independent"))
                     {
-                        string strParam = string.Empty;
-
                         //process the string like {***}
                         string strPath = string.Empty;
                         string strResult = string.Empty;
@@ -3200,8 +3178,6 @@ namespace ManageMySoftwareBL
 				{
 					if (string.IsNullOrEmpty(item.UninstallAppCommand))
 					{
-						string strParam = string.Empty;
-
 						//process the string like {***}
                         string strPath = string.Empty;
                         string strResult = string.Empty;
@@ -3245,8 +3221,6 @@ namespace ManageMySoftwareBL
 				{
 					if (string.IsNullOrEmpty(item.Vendor))
 					{
-						string strParam = string.Empty;
-
 						//process the string like {***}
                         string strPath = string.Empty;
                         string strResult = string.Empty;
@@ -3289,8 +3263,6 @@ namespace ManageMySoftwareBL
 				{
 					if (string.IsNullOrEmpty(item.InstalledSize))
 					{
-						string strParam = string.Empty;
-
 						//process the string like {***}
                         string strPath = string.Empty;
                         string strResult = string.Empty;
@@ -3425,7 +3397,7 @@ namespace ManageMySoftwareBL
 
                                 foreach (string strIcon in filesAtSubFolders)
                                 {
-                                    File.Copy(strIcon.ToString(), strStoreIco, true);
+                                    File.Copy(strIcon, strStoreIco, true);
                                     bFindIcon = true;
                                     item.Icon = strStoreIco;
                                 }
@@ -3470,8 +3442,7 @@ namespace ManageMySoftwareBL
                         //process the string like {***}
                         string strPath = string.Empty;
                         string strResult = string.Empty;
-                        bool bOs64 = false;
-                        bOs64 = _utilities.IsOS64();
+                        bool bOs64 = _utilities.IsOS64();
 
                         strPath = bOs64 ? item.GUIDx64 : item.GUIDx86;
 
@@ -3513,9 +3484,7 @@ namespace ManageMySoftwareBL
 
         private string GetPathContainFromParam(string PathContant)
         {
-            string strFolderEXE = string.Empty;
-
-            strFolderEXE = PathContant;
+            string strFolderEXE = PathContant;
             if (!string.IsNullOrEmpty(strFolderEXE))
             {
                 if (PathContant.Contains(" /"))

@@ -556,8 +556,7 @@ namespace ManageMySoftwareBL
 
             try
             {
-                List<string> strUpdatedFileList = new List<string>();
-                strUpdatedFileList = GetSucceedUpdatedFileNameList(_updateLogFilePath);
+                List<string> strUpdatedFileList = GetSucceedUpdatedFileNameList(_updateLogFilePath);
 
                 string fileName = Path.GetFileName(strFilePath);
 

@@ -60,9 +60,7 @@ namespace ManageMySoftwareBL
         /// <returns></returns>
         public bool IsOS64()
         {
-            bool isOS64 = true;
-            isOS64 = Environment.Is64BitOperatingSystem;
-            return isOS64;
+            return Environment.Is64BitOperatingSystem;
         }
 
         /// <summary>
@@ -281,8 +279,7 @@ namespace ManageMySoftwareBL
         /// <returns></returns>
         public string GetPathContainFromParam(string PathContant)
         {
-            string strPathContain = string.Empty;
-            strPathContain = PathContant;
+            string strPathContain = PathContant;
             if (!string.IsNullOrEmpty(strPathContain))
             {
                 if (PathContant.Contains(@" /"))
@@ -306,8 +303,7 @@ namespace ManageMySoftwareBL
         /// <returns></returns>
         public string GetParam(string PathContant)
         {
-            string strParameter = string.Empty;
-            strParameter = PathContant;
+            string strParameter = PathContant;
             if (!string.IsNullOrEmpty(strParameter))
             {
                 if (PathContant.Contains(@" /"))
@@ -660,7 +656,7 @@ namespace ManageMySoftwareBL
 
                 string sourcePath = runtimeDirectory + "MMSInstall.xml";
 
-                _taskFile = Path.Combine(sourcePath);
+                _taskFile = sourcePath;
                 if (File.Exists(_taskFile))
                 {
                     StringBuilder sb = new StringBuilder();
@@ -700,7 +696,7 @@ namespace ManageMySoftwareBL
 
                 string sourcePath = runtimeDirectory + "ClearRegistry.xml";
 
-                _taskFile = Path.Combine(sourcePath);
+                _taskFile = sourcePath;
 
                 if (File.Exists(_taskFile))
                 {
@@ -715,8 +711,7 @@ namespace ManageMySoftwareBL
 
                         if (_commonFunc != null)
                         {
-                            int ret = -1;
-                            ret = _commonFunc.ExecuteWinSchtasksExeWithExitCode(args);
+                            int ret = _commonFunc.ExecuteWinSchtasksExeWithExitCode(args);
                             if (ret == 1 || ret == 0)
                             {
                                 _commonFunc.SetRegistryValue(Constants.NEEDRESTARTORSHOTDOWN, flag.ToString());

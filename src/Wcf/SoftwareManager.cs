@@ -158,8 +158,7 @@ namespace ManageMySoftwareBL.Wcf
                             string copyFrom = strUninstaller.Substring(0, length - 1);
                             _logger.Log("LaunchProgram " + copyFrom, Category.Info, Priority.High);
 
-                            Guid guid = new Guid();
-                            guid = Guid.NewGuid();
+                            Guid guid = Guid.NewGuid();
                             KnownPathManager pathManager = AppCore.ApplicationService.GetInstanceOf<KnownPathManager>();
                             string temfoldpath = pathManager.GetKnownPath(KnownPathManager.PathEnum.Temp);
                             tempFolderPath = Path.Combine(temfoldpath, guid.ToString());
@@ -449,8 +448,7 @@ namespace ManageMySoftwareBL.Wcf
 
                         SubscribeToVCIEventsInitial();
 
-                        GotAppDriverList enListRequestResult = GotAppDriverList.GotAppDriverList_InProgress;
-                        enListRequestResult = appsDriversRecovery.GetAppDriverList();
+                        GotAppDriverList enListRequestResult = appsDriversRecovery.GetAppDriverList();
                         switch (enListRequestResult)
                         {
                             case GotAppDriverList.GotAppDriverList_RequestPending:
@@ -666,10 +664,9 @@ namespace ManageMySoftwareBL.Wcf
         public void VCIEnableLog(string strLogLevel)
         {
             VAIOREAD.LoggingLevel eLoggingLevel = VAIOREAD.LoggingLevel.Empty;
-            string strLogLevelFromReg = strLogLevel;
-            if (!string.IsNullOrEmpty(strLogLevelFromReg))
+            if (!string.IsNullOrEmpty(strLogLevel))
             {
-                switch (strLogLevelFromReg)
+                switch (strLogLevel)
                 {
                     case LOGGING_DEBUG:
                         eLoggingLevel = VAIOREAD.LoggingLevel.All;
@@ -733,15 +730,11 @@ namespace ManageMySoftwareBL.Wcf
                 case InstallStatus.Install_ProceedingWithAnotherPackage:
                     {
                         _bSucceed = true;
-                        InstallCompletedStatusEventArgs args = new InstallCompletedStatusEventArgs();
-                        args.IsSucceed = true;
                         break;
                     }
                 case InstallStatus.Install_Finished:
                     {
                         _bSucceed = false;
-                        InstallCompletedStatusEventArgs args = new InstallCompletedStatusEventArgs();
-                        args.IsSucceed = false;
                         break;
                     }
                 case InstallStatus.Install_Finished_LastPackage:
@@ -937,7 +930,7 @@ namespace ManageMySoftwareBL.Wcf
             processThreadId = GetWindowThreadProcessId(shellWindowHandle, ref processThreadId);
             currentThreadId = GetWindowThreadProcessId(hideForm.Handle, ref currentThreadId);
 
-            if (!String.Equals(processThreadId.ToString(), currentThreadId.ToString()))
+            if (processThreadId != currentThreadId)
             {
                 AttachThreadInput(processThreadId, currentThreadId, true);
                 SetForegroundWindow(hideForm.Handle);
@@ -1120,8 +1113,6 @@ namespace ManageMySoftwareBL.Wcf
         {
             #region Change the value if Continue to install = YES
             _bSucceed = false;
-            InstallCompletedStatusEventArgs args = new InstallCompletedStatusEventArgs();
-            args.IsSucceed = false;
             InstallNofityFunction(_installsoftwareItem, _bSucceed);
             if (_finishEvent != null)
             {
@@ -1213,9 +1204,6 @@ namespace ManageMySoftwareBL.Wcf
 
         private bool AppDriver_MediaRequired(int discIndex)
         {
-            InstallCompletedStatusEventArgs args = new InstallCompletedStatusEventArgs();
-            args.IsSucceed = false;
-
             #region Change the value if Continue to install = YES
 
             _bSucceed = false;
@@ -1286,7 +1274,7 @@ namespace ManageMySoftwareBL.Wcf
                     for (int i = 0; i < sourceAllFiles.Length; i++)
                     {
                         File.Copy(Path.Combine(strOriginalDirectory, Path.GetFileName(sourceAllFiles[i])), Path.Combine(strDestDirectory, Path.GetFileName(sourceAllFiles[i])), true);
-                        _logger.Log(sourceAllFiles[i].ToString(), Category.Info, Priority.High);
+                        _logger.Log(sourceAllFiles[i], Category.Info, Priority.High);
                     }
                 }
 
