@@ -1507,10 +1507,10 @@ namespace ManageMySoftwareBL
 
                         //in 64bit operation system, Programm Files can not be found.
                         if (!System.IO.File.Exists(strParAll[0])
-                            && strParAll[0].Contains("Program Files")
-                            && !strParAll[0].Contains("Program Files (x86)"))
+                            && strParAll[0].Contains(Constants.PROGRAMFILES)
+                            && !strParAll[0].Contains(Constants.PROGRAMFILESX))
                         {
-                            strParAll[0] = strParAll[0].Replace("Program Files", "Program Files (x86)");
+                            strParAll[0] = strParAll[0].Replace(Constants.PROGRAMFILES, Constants.PROGRAMFILESX);
                         }
                     }
                     else
@@ -1528,17 +1528,17 @@ namespace ManageMySoftwareBL
                     int iExtra = 0;
                     string strPath = string.Empty;
                     string strPathContant = string.Empty;
-                    if (strCommand.Contains(".exe"))
+                    if (strCommand.Contains(Constants.EXE))
                     {
-                        iExtra = strCommand.LastIndexOf(".exe");
+                        iExtra = strCommand.LastIndexOf(Constants.EXE);
                     }
-                    else if (strCommand.Contains(".msi"))
+                    else if (strCommand.Contains(Constants.MSI))
                     {
-                        iExtra = strCommand.LastIndexOf(".msi");
+                        iExtra = strCommand.LastIndexOf(Constants.MSI);
                     }
-                    else if (strCommand.Contains(".bat"))
+                    else if (strCommand.Contains(Constants.BAT))
                     {
-                        iExtra = strCommand.LastIndexOf(".bat");
+                        iExtra = strCommand.LastIndexOf(Constants.BAT);
                     }
 
                     if (iExtra != 0 && iExtra != -1)
@@ -1548,11 +1548,11 @@ namespace ManageMySoftwareBL
                         {
                             strParAll[0] = _utilities.ReplacePathEnvironment(strPath);
                             if (!System.IO.File.Exists(strParAll[0])
-                                && strParAll[0].Contains("Program Files")
-                                && !strParAll[0].Contains("Program Files (x86)")
+                                && strParAll[0].Contains(Constants.PROGRAMFILES)
+                                && !strParAll[0].Contains(Constants.PROGRAMFILESX)
                                 && !strParAll[0].Contains("msi"))
                             {
-                                strParAll[0] = strParAll[0].Replace("Program Files", "Program Files (x86)");
+                                strParAll[0] = strParAll[0].Replace(Constants.PROGRAMFILES, Constants.PROGRAMFILESX);
                             }
                         }
                         else

@@ -366,9 +366,9 @@ namespace ManageMySoftwareBL
                         strReplacedPath = strPathApplication.Replace("%" + strEnVar + "%", strEnVarVal);
 
 
-                        if (!File.Exists(strReplacedPath) && strReplacedPath.Contains("Program Files") && !strReplacedPath.Contains("Program Files (x86)"))
+                        if (!File.Exists(strReplacedPath) && strReplacedPath.Contains(Constants.PROGRAMFILES) && !strReplacedPath.Contains(Constants.PROGRAMFILESX))
                         {
-                            strReplacedPath = strReplacedPath.Replace("Program Files", "Program Files (x86)");
+                            strReplacedPath = strReplacedPath.Replace(Constants.PROGRAMFILES, Constants.PROGRAMFILESX);
                         }
 
                     }
@@ -385,9 +385,9 @@ namespace ManageMySoftwareBL
                             strReplacedPath = strPathApplication;
                         }
 
-                        if (!File.Exists(strReplacedPath) && strReplacedPath.Contains("Program Files") && !strReplacedPath.Contains("Program Files (x86)"))
+                        if (!File.Exists(strReplacedPath) && strReplacedPath.Contains(Constants.PROGRAMFILES) && !strReplacedPath.Contains(Constants.PROGRAMFILESX))
                         {
-                            strReplacedPath = strReplacedPath.Replace("Program Files", "Program Files (x86)");
+                            strReplacedPath = strReplacedPath.Replace(Constants.PROGRAMFILES, Constants.PROGRAMFILESX);
                         }
                     }
                 }
@@ -410,8 +410,8 @@ namespace ManageMySoftwareBL
 
             try
             {
-                string strPathOrig = "Program Files";
-                string strPathReplace = "Program Files (x86)";
+                string strPathOrig = Constants.PROGRAMFILES;
+                string strPathReplace = Constants.PROGRAMFILESX;
 
                 if (!string.IsNullOrEmpty(strPath))
                 {
