@@ -1012,7 +1012,7 @@ namespace ManageMySoftwareBL
                             Uninstallable = item.Uninstallable,
                             Version = item.Version,
                             InstalledSize = doubInstalledSize,
-                            InstalledOn = item.InstallOn.ToString(),
+                            InstalledOn = item.InstallOn,
                             UninstallRestart = bRestart,
                             UninstallShutdown = bShutDown,
                             InstallShutDown = bInstallShutDown,
